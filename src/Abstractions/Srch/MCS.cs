@@ -1,0 +1,7 @@
+namespace Briraria.Delo.Abstractions.Srch
+{
+    public interface IMount
+    {
+        void AutoReg();
+    }
+}

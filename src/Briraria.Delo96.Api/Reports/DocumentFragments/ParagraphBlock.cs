@@ -1,0 +1,8 @@
+using Briraria.Delo.Srch.Reports.Documents;
+
+namespace Briraria.Delo.Srch.Reports.DocumentFragments
+{
+    public sealed record ParagraphBlock(
+        IReadOnlyList<TextFragment> Runs,
+        ParagraphFragment           Format);
+}

@@ -1,0 +1,9 @@
+namespace Briraria.Delo.Srch.Reports;
+
+public enum ClaimStatusesEnum
+{
+    Scheduled,
+    InProgress,
+    CompletedWithError,
+    Completed
+}

@@ -1,0 +1,32 @@
+namespace Briraria.Delo.Srch.Reports;
+
+#nullable disable
+public class ProtoRepExcel : ProtoRep
+{
+    public CellsHelper eh;
+    public void LoadTemplate(string resource, string resultFileName)
+    {
+        var fa = new FileAnswer(resultFileName);
+        Answer = fa;
+        var a = GetType().Assembly;
+        eh = new CellsHelper();
+        using(var templateStream = a.GetManifestResourceStream(a.GetName().Name + ".Templates." + resource))
+        {
+            eh.NewCellWB(templateStream);
+        }
+        fa.SaveOutput = output => eh.Save(output);
+    }
+
+    public override Task PrepareAnswerData(string method)
+    {
+        if (Criteries.SrchParams.SrchRequest == null)
+            DebugRequest();
+        Fill(method);
+        using (_tw = new StringWriter())
+            return ExecuteAsync();
+    }
+
+    protected virtual void DebugRequest()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Briraria.Delo.Srch
+{
+    public interface ICriteriesForm
+    {
+        Uod[] GetUods();
+    }
+}
