@@ -4,3 +4,5 @@ global using System.Text.RegularExpressions;
 global using Briraria.Delo.Srch.Reports.DocumentEnums;
 global using Briraria.Delo.Srch.Reports.DocumentFragments;
 global using Briraria.Delo.Srch.Reports.Documents;
+global using Microsoft.EntityFrameworkCore;
+global using Microsoft.Extensions.DependencyInjection;

@@ -25,6 +25,9 @@ public static class ServicesRegistration
         services.AddTransient<IReportClaimService, ReportClaimService>();
         services.AddTransient<IReportResultService, ReportResultService>();
         services.AddGraphQLCustomApi<CustomReportQueries>();
+        services.AddTransient<IReportStorageService, ReportStorageService>();
+        services.AddSingleton<Briraria.Delo.Platform.Storage.Services.Logic.IMutationLogicMapPart, MutationLogicMapPartReports>();
+        services.AddSingleton<Briraria.Delo.Platform.Storage.Services.Rights.IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartReports>();
         return services;
     }
 }

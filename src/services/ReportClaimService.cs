@@ -119,6 +119,15 @@ namespace Briraria.Delo.Srch
             return affected == 1;
         }
 
+        public async Task ReleaseClaimAsync(long claimId, CancellationToken ct)
+        {
+            await _context.ReportClaims
+                .Where(c => c.IsnReportClaim == claimId && c.ReportStatus == ReportClaimWorkStatus.Work)
+                .ExecuteUpdateAsync(set => set
+                        .SetProperty(c => c.ReportStatus, ReportClaimWorkStatus.Wait),
+                    ct);
+        }
+
         public Task<IReportClaim?> GetClaimByIdAsync(long claimId, CancellationToken ct)
         {
             return _context.ReportClaims

@@ -82,7 +82,7 @@ public class ReportsMutation : BaseMutationLogic
     private async Task<bool> IsReportClaimCurrentlyInProcess(long? reportId)
     {
         var query = DataContext.ReportClaims
-            .AnyAsync(x => x.IsnReportClaim == reportId && x.ReportStatus == (long)ClaimStatusesEnum.InProgress);
+            .AnyAsync(x => x.IsnReportClaim == reportId && x.ReportStatus == (ReportClaimWorkStatus)(long)ClaimStatusesEnum.InProgress);
 
         return await query;
     }

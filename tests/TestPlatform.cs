@@ -1,0 +1,53 @@
+using Briraria.Delo.Platform.Storage.Services.Logic;
+using Briraria.Delo.Platform.Storage.Services.Rights;
+using Briraria.Delo.Stubs;
+using Briraria.Platform.GraphQL.Services.Extensions;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Briraria.Delo.Srch.Tests;
+
+/// <summary>A host's services on a fresh SQLite file and storage folder of the test's own.</summary>
+public sealed class TestPlatform : IDisposable
+{
+    public string Folder { get; } = Directory.CreateTempSubdirectory("srch-tests").FullName;
+    public ServiceProvider Services { get; }
+    public IServiceScope Scope { get; }
+
+    public TestPlatform(bool withStorageSettings = true)
+    {
+        var settings = new Dictionary<string, string>
+        {
+            ["ConnectionStrings:DataContext"] = $"Data Source={Path.Combine(Folder, "delo.db")};Pooling=false",
+            ["Briraria:BaseVarDirPath"] = Folder,
+        };
+        if (withStorageSettings)
+        {
+            settings["AppSettings:ReportSchedulerCfg:Default:DelayInSec"] = "60";
+            settings["AppSettings:ReportSchedulerCfg:Default:UseSmb:InstanceId"] = "smb1";
+            settings["AppSettings:ReportSchedulerCfg:Default:UseSmb:Directory"] = "reports";
+            settings["AppSettings:SmbCfg:smb1:MountName"] = "mnt";
+            settings["AppSettings:SmbCfg:smb1:StoragePath"] = Folder;
+        }
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
+        var services = new ServiceCollection().AddStandIns(configuration);
+        // issue 3: the lines of ConfigureReportServices, until ServicesRegistration builds (it needs issues 4 to 6 and 9)
+        services.AddTransient<IReportClaimService, ReportClaimService>();
+        services.AddTransient<IReportResultService, ReportResultService>();
+        services.AddGraphQLCustomApi<CustomReportQueries>();
+        services.AddTransient<IReportStorageService, ReportStorageService>();
+        services.AddSingleton<IMutationLogicMapPart, MutationLogicMapPartReports>();
+        services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartReports>();
+        Services = services.BuildServiceProvider();
+        Scope = Services.CreateScope();
+    }
+
+    public T Get<T>() where T : notnull => Scope.ServiceProvider.GetRequiredService<T>();
+
+    public void Dispose()
+    {
+        Scope.Dispose();
+        Services.Dispose();
+        Directory.Delete(Folder, true);
+    }
+}
