@@ -6,3 +6,6 @@ global using Briraria.Delo.Srch.Reports.DocumentFragments;
 global using Briraria.Delo.Srch.Reports.Documents;
 global using Microsoft.EntityFrameworkCore;
 global using Microsoft.Extensions.DependencyInjection;
+global using Briraria.Delo.Srch.Rz;
+global using Briraria.Delo96.Api.Entities;
+global using Briraria.Delo.Srch.Reports;

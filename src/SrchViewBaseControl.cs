@@ -10,7 +10,6 @@ using Briraria.Delo.Common;
 using Briraria.Delo.Utils;
 using Briraria.Delo96.Api;
 using Briraria.Delo96.Api.Entities;
-using Briraria.Delo96.Api.Update;
 
 namespace Briraria.Delo.Srch
 {

@@ -1,7 +1,4 @@
-using Briraria.Delo.Platform.Storage.Services.Logic;
-using Briraria.Delo.Platform.Storage.Services.Rights;
 using Briraria.Delo.Stubs;
-using Briraria.Platform.GraphQL.Services.Extensions;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -31,13 +28,7 @@ public sealed class TestPlatform : IDisposable
         }
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
         var services = new ServiceCollection().AddStandIns(configuration);
-        // issue 3: the lines of ConfigureReportServices, until ServicesRegistration builds (it needs issues 4 to 6 and 9)
-        services.AddTransient<IReportClaimService, ReportClaimService>();
-        services.AddTransient<IReportResultService, ReportResultService>();
-        services.AddGraphQLCustomApi<CustomReportQueries>();
-        services.AddTransient<IReportStorageService, ReportStorageService>();
-        services.AddSingleton<IMutationLogicMapPart, MutationLogicMapPartReports>();
-        services.AddSingleton<IQueryRightsCheckerMapPart, QueryRightsCheckerMapPartReports>();
+        services.ConfigureSrchServices().ConfigureReportServices();
         Services = services.BuildServiceProvider();
         Scope = Services.CreateScope();
     }

@@ -1,6 +1,4 @@
-using Briraria.Delo.Srch.SrchModels;
 using Briraria.Delo.Utils;
-using Briraria.Platform.GraphQL.Builder.Parser;
 
 namespace Briraria.Delo.Srch.Reports
 {

@@ -82,6 +82,7 @@ namespace Briraria.Delo.Srch
             }
 
             ResultControl = CreateResultControl();
+            SetSearchArguments(ResultControl.Args);
 
             var vcmode = GetVcMode();
             if (!string.IsNullOrEmpty(vcmode))

@@ -25,6 +25,7 @@ public class DataContext : DbContext, IDataContext
     public IQueryable<IReportResult> ReportResults => Set<ReportResult>();
     public IQueryable<ISrchRequest> SrchRequests => Set<SrchRequest>();
     public IQueryable<ISrchReqDesc> SrchReqDescs => Set<SrchReqDesc>();
+    public IQueryable<ISrchGroupRequest> SrchGroupRequests => Set<SrchGroupRequest>();
 
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         => optionsBuilder.UseSqlite(_configuration.GetConnectionString("DataContext"));
@@ -36,6 +37,7 @@ public class DataContext : DbContext, IDataContext
         modelBuilder.Entity<ReportClaim>().HasKey(x => x.IsnReportClaim);
         modelBuilder.Entity<ReportClaim>().HasOne(x => x.SrchRequest).WithMany().HasForeignKey(x => x.IsnRequest);
         modelBuilder.Entity<ReportResult>().HasKey(x => x.IsnReportResult);
+        modelBuilder.Entity<SrchGroupRequest>().HasKey(x => new { x.IsnGroup, x.IsnRequest });
     }
 
     public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)

@@ -24,6 +24,12 @@ public interface ISrchRequest
 {
     long IsnRequest { get; }
     int Personal { get; }
+    long IsnUser { get; }
+    string SrchKindName { get; }
+    string RequestName { get; }
+    string BaseControl { get; }
+    int UtilityKind { get; }
+    string Params { get; }
 }
 
 public interface ISrchReqDesc
@@ -31,6 +37,14 @@ public interface ISrchReqDesc
     long IsnRequest { get; }
     string CriteryName { get; }
     string Value { get; }
+    string DispValue { get; }
+}
+
+/// <summary>A request in a group of the reports' tree.</summary>
+public interface ISrchGroupRequest
+{
+    long IsnGroup { get; }
+    long IsnRequest { get; }
 }
 
 public interface IReportClaim
@@ -55,6 +69,12 @@ public class SrchRequest : ISrchRequest
 {
     public long IsnRequest { get; set; }
     public int Personal { get; set; }
+    public long IsnUser { get; set; }
+    public string SrchKindName { get; set; }
+    public string RequestName { get; set; }
+    public string BaseControl { get; set; }
+    public int UtilityKind { get; set; }
+    public string Params { get; set; }
 }
 
 public class SrchReqDesc : ISrchReqDesc
@@ -62,6 +82,13 @@ public class SrchReqDesc : ISrchReqDesc
     public long IsnRequest { get; set; }
     public string CriteryName { get; set; }
     public string Value { get; set; }
+    public string DispValue { get; set; }
+}
+
+public class SrchGroupRequest : ISrchGroupRequest
+{
+    public long IsnGroup { get; set; }
+    public long IsnRequest { get; set; }
 }
 
 public class ReportClaim : IReportClaim
@@ -89,9 +116,12 @@ public interface IDataContext
     IQueryable<IReportResult> ReportResults { get; }
     IQueryable<ISrchRequest> SrchRequests { get; }
     IQueryable<ISrchReqDesc> SrchReqDescs { get; }
+    IQueryable<ISrchGroupRequest> SrchGroupRequests { get; }
     ChangeTracker ChangeTracker { get; }
     DatabaseFacade Database { get; }
     EntityEntry Entry(object entity);
+    EntityEntry Add(object entity);
+    EntityEntry Remove(object entity);
     EntityEntry Update(object entity);
     Task<int> SaveChangesAsync(CancellationToken cancellationToken = default);
 }

@@ -1,4 +1,5 @@
 using Briraria.Delo.Abstractions.DI;
+using Briraria.Delo.Srch;
 using Briraria.Delo.Srch.Rz;
 
 namespace Briraria.Delo.Abstractions.Srch

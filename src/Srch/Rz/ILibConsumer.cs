@@ -1,7 +1,5 @@
 using System.IO;
 
-using Briraria.Platform.Storage.Library.Services;
-using Briraria.Platform.Storage.Library.Services.Impl;
 
 namespace Briraria.Delo.Srch.Rz
 {

@@ -1,6 +1,6 @@
 namespace Briraria.Delo.Srch
 {
-    public interface IMount
+    public interface IMount : Abstractions.Srch.IMount
     {
         void AutoReg();
     }
