@@ -1,8 +1,15 @@
+using Briraria.Delo.Abstractions.DI;
+using Briraria.Delo.Common;
 using Briraria.Delo.Stubs;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Briraria.Delo.Srch.Tests;
+
+/// <summary>A template library of the tests' search kinds (resource TestTemplates.xml).</summary>
+public class TestTemplates : TemplatesLibrary;
 
 /// <summary>A host's services on a fresh SQLite file and storage folder of the test's own.</summary>
 public sealed class TestPlatform : IDisposable
@@ -17,6 +24,8 @@ public sealed class TestPlatform : IDisposable
         {
             ["ConnectionStrings:DataContext"] = $"Data Source={Path.Combine(Folder, "delo.db")};Pooling=false",
             ["Briraria:BaseVarDirPath"] = Folder,
+            ["Delo:DataFile"] = Path.Combine(AppContext.BaseDirectory, "data", "delo.json"),
+            ["Srch:SourceFolder"] = Folder,
         };
         if (withStorageSettings)
         {
@@ -31,12 +40,23 @@ public sealed class TestPlatform : IDisposable
         services.ConfigureSrchServices().ConfigureReportServices();
         Services = services.BuildServiceProvider();
         Scope = Services.CreateScope();
+        StaticServiceProvider.ServiceProvider = Services;
+        Get<TemplatesManager>().RegisterLibrary(new TemplatesLibrary());
+        Get<TemplatesManager>().RegisterLibrary(new TestTemplates());
+    }
+
+    /// <summary>Opens a work context of the user, as the render service does.</summary>
+    public void OpenAs(long userIsn)
+    {
+        App.Facade.Open("");
+        App.Facade.SetUserIsn(userIsn);
     }
 
     public T Get<T>() where T : notnull => Scope.ServiceProvider.GetRequiredService<T>();
 
     public void Dispose()
     {
+        WorkContext.DropCurrent();
         Scope.Dispose();
         Services.Dispose();
         Directory.Delete(Folder, true);
