@@ -30,10 +30,10 @@ namespace Briraria.Delo.Srch.Rz
 				_formater.LocalScope.PutValue(t.Name, t.Body.Trim());
 			foreach (var t in templates)
 			{
-				var name = t.Name;
-				Consumer[name, t.DesignerLabel] = () =>
+				var expression = "{" + t.SOURCE + "=>" + t.Body.Trim() + "}";
+				Consumer[t.Name, t.DesignerLabel] = () =>
 				{
-					_scope.PutValue("$templ", "{" + name + "}");
+					_scope.PutValue("$templ", expression);
 					_tw.Write(_formater.Eval(_row, _scope));
 				};
 			}

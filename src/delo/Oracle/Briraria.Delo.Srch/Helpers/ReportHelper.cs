@@ -69,7 +69,7 @@ namespace Briraria.Delo.Srch.Helpers
             // используется, если поставить первым в параметре @not в выражении 'in'
             var isNotField = strField.ToUpper().StartsWith("@NOT ") && strField.ToUpper().EndsWith("@");
             string retVal;
-            strField = strField[1..^1];
+            strField = isNotField ? strField[5..^1] : strField[1..^1];
             retVal = string.IsNullOrEmpty(strDue) ? "1=1" : GetInLikeString(strDue, strField, ref isNotField);
             // Если среди due есть числовые значения, то для них нужно делать точное сравнение
             if (numeric && strDue != "%" && IsNumericDue(strDue))
