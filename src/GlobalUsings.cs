@@ -9,3 +9,4 @@ global using Microsoft.Extensions.DependencyInjection;
 global using Briraria.Delo.Srch.Rz;
 global using Briraria.Delo96.Api.Entities;
 global using Briraria.Delo.Srch.Reports;
+global using Workbook = Aspose.Cells.Workbook;

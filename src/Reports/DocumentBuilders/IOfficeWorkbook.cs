@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Aspose.Cells;
 using Aspose.Cells.Charts;
-using Aspose.Cells.Drawing;
 using Briraria.Delo.Srch.Reports.DocumentEnums;
 using Briraria.Delo.Srch.Reports.Documents;
 using Briraria.Delo.Srch.Reports.DocumentFragments;
@@ -38,8 +37,8 @@ namespace Briraria.Delo.Srch.Reports.DocumentBuilders
         void ClearSheetRange(int startRow = 1, int startColumn = 1, int endRow = 1, int endColumn = 1);
         int CreateWorksheet(string sheetName = "");
         int CreateWorksheet(string sheetName, int worksheetToCopy);
-        void ApplyStyleToRange(Documents.StyleFlagFragment styleFlag, Documents.StyleFragment styleFragment, string address);
-        void ApplyStyleToRange(Documents.StyleFlagFragment styleFlag, Documents.StyleFragment styleFragment,
+        void ApplyStyleToRange(DocumentFragments.StyleFlagFragment styleFlag, DocumentFragments.StyleFragment styleFragment, string address);
+        void ApplyStyleToRange(DocumentFragments.StyleFlagFragment styleFlag, DocumentFragments.StyleFragment styleFragment,
             int firstRow = 1, int firstColumn = 1, int totalRows = 1, int totalColumns = 1
         );
         void ApplyStyleToCell(int row, int column, 
