@@ -10,3 +10,4 @@ global using Briraria.Delo.Srch.Rz;
 global using Briraria.Delo96.Api.Entities;
 global using Briraria.Delo.Srch.Reports;
 global using Workbook = Aspose.Cells.Workbook;
+global using Document = Aspose.Words.Document;

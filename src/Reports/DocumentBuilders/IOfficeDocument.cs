@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Aspose.Words;
-using Aspose.Words.Drawing;
 using Aspose.Words.Tables;
 using Briraria.Delo.Srch.Reports.DocumentEnums;
-using Aspose.Words.Themes;
-using Aspose.Words.Drawing.Charts;
 using Briraria.Delo.Srch.Reports.Documents;
 using Briraria.Delo.Srch.Reports.DocumentFragments;
 

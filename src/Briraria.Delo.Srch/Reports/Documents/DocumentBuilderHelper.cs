@@ -17,7 +17,7 @@ public static class DocumentBuilderHelper
                 { AvailableParagraphAlignments.Justify, ParagraphAlignment.Justify }
             };
 
-    public static ParagraphAlignment GetParagraphAlignment(AvailableParagraphAlignments paragraphAlignments)
+    public static ParagraphAlignment GetParagraphAlignment(this AvailableParagraphAlignments paragraphAlignments)
     {
         if (!ParagraphAlignmentMap.TryGetValue(paragraphAlignments, out var alignment))
             return ParagraphAlignment.Left;
@@ -34,7 +34,7 @@ public static class DocumentBuilderHelper
                 { AvailableCellVerticalAlignment.Bottom, CellVerticalAlignment.Bottom }
             };
 
-    public static CellVerticalAlignment GetCellVerticalAlignment(AvailableCellVerticalAlignment cellVerticalAlignment)
+    public static CellVerticalAlignment GetCellVerticalAlignment(this AvailableCellVerticalAlignment cellVerticalAlignment)
     {
         if (!CellVerticalAlignmentMap.TryGetValue(cellVerticalAlignment, out var alignment))
             return CellVerticalAlignment.Center;
@@ -51,7 +51,7 @@ public static class DocumentBuilderHelper
                 { AvailableFitBehavior.FixedColumnWidths, AutoFitBehavior.FixedColumnWidths }
             };
 
-    public static AutoFitBehavior GetAutoFitBehavior(AvailableFitBehavior fitBehavior)
+    public static AutoFitBehavior GetAutoFitBehavior(this AvailableFitBehavior fitBehavior)
     {
         if (!AutoFitBehaviorMap.TryGetValue(fitBehavior, out var behavior))
             return AutoFitBehavior.FixedColumnWidths;
@@ -67,7 +67,7 @@ public static class DocumentBuilderHelper
                 { AvailableSaveFormats.Pdf, SaveFormat.Pdf }
             };
 
-    public static SaveFormat GetSaveFormat(AvailableSaveFormats saveFormat)
+    public static SaveFormat GetSaveFormat(this AvailableSaveFormats saveFormat)
     {
         if (!SaveFormatMap.TryGetValue(saveFormat, out var format))
             return SaveFormat.Docx;
@@ -84,7 +84,7 @@ public static class DocumentBuilderHelper
                 { AvailableBreakTypes.PageBreak, BreakType.PageBreak }
             };
 
-    public static BreakType GetBreakType(AvailableBreakTypes breakType)
+    public static BreakType GetBreakType(this AvailableBreakTypes breakType)
     {
         if (!BreakTypeMap.TryGetValue(breakType, out var type))
             return BreakType.ParagraphBreak;
@@ -101,7 +101,7 @@ public static class DocumentBuilderHelper
                 { AvailableCellMerge.First, CellMerge.First }
             };
 
-    public static CellMerge GetCellMerge(AvailableCellMerge cellsMerge)
+    public static CellMerge GetCellMerge(this AvailableCellMerge cellsMerge)
     {
         if (!CellMergeMap.TryGetValue(cellsMerge, out var merge))
             return CellMerge.None;
@@ -126,7 +126,7 @@ public static class DocumentBuilderHelper
                 { AvailableBorderLineTypes.Inset, LineStyle.Inset }
             };
 
-    public static LineStyle GetBorderLineStyle(AvailableBorderLineTypes borderLineTypes)
+    public static LineStyle GetBorderLineStyle(this AvailableBorderLineTypes borderLineTypes)
     {
         if (!BorderLineTypeMap.TryGetValue(borderLineTypes, out var lineType))
             return LineStyle.None;
@@ -153,7 +153,7 @@ public static class DocumentBuilderHelper
                 { AvailableReportEngineOptions.UpdateFieldsSyntaxAware, ReportBuildOptions.UpdateFieldsSyntaxAware }
             };
 
-    public static ReportBuildOptions GetReportBuildOptions(AvailableReportEngineOptions engineOption)
+    public static ReportBuildOptions GetReportBuildOptions(this AvailableReportEngineOptions engineOption)
     {
         if (!ReportBuildOptionsMap.TryGetValue(engineOption, out var reportBuildOptions))
             return ReportBuildOptions.None;

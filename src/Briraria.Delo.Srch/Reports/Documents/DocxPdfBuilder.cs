@@ -48,7 +48,7 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
     /// </summary>
     /// <param name="input">Входные данные (строка пути или поток).</param>
     /// <returns>DocxPdfBuilder.</returns>
-    public static DocxPdfBuilder Create(object input)
+    public static DocxPdfBuilder Create(object input = null)
     {
         return input switch
         {

@@ -45,7 +45,7 @@ public class XlsxBuilder : IBuilder, IOfficeWorkbook
         : this(new Workbook())
     { }
 
-    public static XlsxBuilder Create(object input)
+    public static XlsxBuilder Create(object input = null)
         => input switch
         {
             Stream stream => new XlsxBuilder(stream),
