@@ -145,8 +145,8 @@ namespace Aspose.Cells.Charts
                     };
                 }
                 var labels = model.NSeries.ToList();
-                var setLabels = plot.lineChart.SelectMany(c => c.ser).Select(ser => (Action<CT_DLbls>)(d => ser.dLbls = d))
-                    .Concat(plot.barChart.SelectMany(c => c.ser).Concat((plot.bar3DChart ?? new()).SelectMany(c => c.ser)).Select(ser => (Action<CT_DLbls>)(d => ser.dLbls = d)))
+                var setLabels = (plot.lineChart ?? new()).SelectMany(c => c.ser).Select(ser => (Action<CT_DLbls>)(d => ser.dLbls = d))
+                    .Concat((plot.barChart ?? new()).SelectMany(c => c.ser).Concat((plot.bar3DChart ?? new()).SelectMany(c => c.ser)).Select(ser => (Action<CT_DLbls>)(d => ser.dLbls = d)))
                     .ToList();
                 for (var i = 0; i < setLabels.Count; i++)
                     setLabels[i](Labels(labels[i]));

@@ -19,7 +19,7 @@ public class XlsxBuilder : IBuilder, IOfficeWorkbook
     private string _cachedSheetName = string.Empty;
     private Worksheet? _cachedWorksheet;
     private AsposeRange? _cachedRange;
-    private const int _maxSheetNameLength = 32;
+    private const int _maxSheetNameLength = 31;
 
     static XlsxBuilder()
     {
