@@ -67,13 +67,15 @@ namespace Aspose.Words
                 var style = (font.Bold ? XFontStyleEx.Bold : 0) | (font.Italic ? XFontStyleEx.Italic : 0);
                 var xfont = new XFont("DejaVu Sans", font.Size, style);
                 var brush = font.Color.IsEmpty ? XBrushes.Black : new XSolidBrush(XColor.FromArgb(font.Color.R, font.Color.G, font.Color.B));
-                foreach (var part in new Run(null, run).Text.Split('\f'))
+                var parts = new Run(null, run).Text.Split('\f');
+                for (var i = 0; i < parts.Length; i++)
                 {
-                    var text = font.AllCaps ? part.ToUpper(CultureInfo.CurrentCulture) : part;
+                    if (i > 0)
+                        yield return new Word("", xfont, brush, true);
+                    var text = font.AllCaps ? parts[i].ToUpper(CultureInfo.CurrentCulture) : parts[i];
                     foreach (var word in System.Text.RegularExpressions.Regex.Split(text, @"(?<=\s)"))
                         if (word.Length > 0)
                             yield return new Word(word, xfont, brush, false);
-                    yield return new Word("", xfont, brush, true);
                 }
             }
         }
@@ -115,12 +117,9 @@ namespace Aspose.Words
             {
                 if (word.PageBreak)
                 {
-                    if (word != words[^1] && words.SkipWhile(w => w != word).Skip(1).Any(w => !w.PageBreak || w.Text.Length > 0))
-                    {
-                        Flush();
-                        if (draw)
-                            NewPage();
-                    }
+                    Flush();
+                    if (draw)
+                        NewPage();
                     continue;
                 }
                 if (line.Count > 0 && LineWidth(line.Append(word)) > width)

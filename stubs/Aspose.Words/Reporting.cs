@@ -46,7 +46,7 @@ namespace Aspose.Words.Reporting
                     if (filled.Contains("<<"))
                     {
                         ok = false;
-                        return Options.HasFlag(ReportBuildOptions.InlineErrorMessages) ? filled.Replace("<<", "Error! Tag is not closed: <<") : filled;
+                        return Options.HasFlag(ReportBuildOptions.InlineErrorMessages) ? filled.Replace("<<", "Error! Tag is not closed: ") : filled;
                     }
                     return filled;
                 }, "<<");
@@ -64,7 +64,7 @@ namespace Aspose.Words.Reporting
             if (match.Success && Options.HasFlag(ReportBuildOptions.AllowMissingMembers))
                 return "";
             ok = false;
-            return Options.HasFlag(ReportBuildOptions.InlineErrorMessages) ? $"Error! Can not read tag <<{tag}>>" : "";
+            return Options.HasFlag(ReportBuildOptions.InlineErrorMessages) ? $"Error! Can not read tag {tag}" : "";
         }
 
         private bool TryEvaluate(string[] path, (object Data, string Name)[] sources, out object value)
