@@ -71,10 +71,12 @@ namespace Briraria.Delo.Srch.Mount
         public async Task<ReportGroupAdded> AppendReportsToGroups(User webUser, CancellationToken cts)
         {
             var added = new ReportGroupAdded();
+            var links = new HashSet<(long, long)>();
             foreach (var report in GetSystemKnowReports())
             {
                 var stored = await FindAsync(report.SrchKindName, cts);
-                if (stored == null || await _context.SrchGroupRequests.AnyAsync(g => g.IsnGroup == report.SrchGroup && g.IsnRequest == stored.IsnRequest, cts))
+                if (stored == null || !links.Add((report.SrchGroup, stored.IsnRequest))
+                    || await _context.SrchGroupRequests.AnyAsync(g => g.IsnGroup == report.SrchGroup && g.IsnRequest == stored.IsnRequest, cts))
                     continue;
                 _context.Add(new SrchGroupRequest { IsnGroup = report.SrchGroup, IsnRequest = stored.IsnRequest });
                 added.Added++;
