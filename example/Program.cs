@@ -27,6 +27,7 @@ templates.RegisterLibrary(new TemplatesLibrary());
 templates.RegisterLibrary(new Briraria.Delo.Srch.Example.DocsTemplates());
 provider.GetRequiredService<SrchViewFactory>().RegisterBaseControl<SrchViewBaseControl>(configuration.GetSection("Delo:Kinds").Get<string[]>());
 provider.GetRequiredService<SrchFactory>().Register<SrchProtoPage>();
+SrchRegistrator.Register(new Briraria.Delo.Srch.Example.DocsReport());
 
 var srp = new SrchReqParams { Params = args.Skip(2).Select(a => a.Split('=', 2)).ToDictionary(p => p[0], p => p.ElementAtOrDefault(1) ?? "") };
 foreach (var (name, value) in srp.Params)
