@@ -24,6 +24,14 @@ namespace Aspose.Words.Tables
         public static PreferredWidth Auto { get; } = new(null);
 
         public static PreferredWidth FromPercent(double percent) => new(percent);
+
+        /// <summary>A width in fiftieths of a percent, else automatic.</summary>
+        internal static PreferredWidth Read(W.TableWidthType width) => width is { Type.Value: var t, Width.Value: var w } && t == W.TableWidthUnitValues.Pct
+            ? FromPercent(double.Parse(w, CultureInfo.InvariantCulture) / 50) : Auto;
+
+        internal T Write<T>() where T : W.TableWidthType, new() => Percent is { } percent
+            ? new T { Type = W.TableWidthUnitValues.Pct, Width = ((int)Math.Round(percent * 50)).ToString(CultureInfo.InvariantCulture) }
+            : new T { Type = W.TableWidthUnitValues.Auto, Width = "0" };
     }
 
     public class Border
@@ -116,11 +124,8 @@ namespace Aspose.Words.Tables
 
         public PreferredWidth PreferredWidth
         {
-            get => P.TableCellWidth is { Type.Value: var t, Width.Value: var w } && t == W.TableWidthUnitValues.Pct
-                ? PreferredWidth.FromPercent(double.Parse(w, CultureInfo.InvariantCulture) / 50) : PreferredWidth.Auto;
-            set => P.TableCellWidth = value.Percent is { } percent
-                ? new W.TableCellWidth { Type = W.TableWidthUnitValues.Pct, Width = ((int)Math.Round(percent * 50)).ToString(CultureInfo.InvariantCulture) }
-                : new W.TableCellWidth { Type = W.TableWidthUnitValues.Auto, Width = "0" };
+            get => PreferredWidth.Read(P.TableCellWidth);
+            set => P.TableCellWidth = value.Write<W.TableCellWidth>();
         }
 
         public CellMerge HorizontalMerge
@@ -211,11 +216,8 @@ namespace Aspose.Words.Tables
 
         public PreferredWidth PreferredWidth
         {
-            get => P.TableWidth is { Type.Value: var t, Width.Value: var w } && t == W.TableWidthUnitValues.Pct
-                ? PreferredWidth.FromPercent(double.Parse(w, CultureInfo.InvariantCulture) / 50) : PreferredWidth.Auto;
-            set => P.TableWidth = value.Percent is { } percent
-                ? new W.TableWidth { Type = W.TableWidthUnitValues.Pct, Width = ((int)Math.Round(percent * 50)).ToString(CultureInfo.InvariantCulture) }
-                : new W.TableWidth { Type = W.TableWidthUnitValues.Auto, Width = "0" };
+            get => PreferredWidth.Read(P.TableWidth);
+            set => P.TableWidth = value.Write<W.TableWidth>();
         }
 
         /// <summary>Fits the table: to its contents (automatic widths), to the page (full width) or to fixed column widths.</summary>
