@@ -342,7 +342,7 @@ namespace Aspose.Cells
             Workbook = workbook;
             Sheet = sheet;
             Cells = new Cells(this);
-            Charts = new ChartCollection(this);
+            Charts = new ChartCollection();
         }
 
         internal Workbook Workbook { get; }

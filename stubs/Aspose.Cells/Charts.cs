@@ -96,10 +96,6 @@ namespace Aspose.Cells.Charts
     {
         private readonly List<Chart> _charts = new();
 
-        internal ChartCollection(Worksheet sheet)
-        {
-        }
-
         public int Count => _charts.Count;
 
         public Chart this[int index] => _charts[index];

@@ -155,7 +155,7 @@ namespace Aspose.Words
         private List<TElement> Items => (Scope ?? Parent.Elements()).OfType<TElement>().ToList();
 
         public int Count => Items.Count;
-        public T this[int index] => index >= 0 && index < Items.Count ? (T)Node.Wrap(Document, Items[index]) : null;
+        public T this[int index] => Items is var items && index >= 0 && index < items.Count ? (T)Node.Wrap(Document, items[index]) : null;
         public IEnumerator<T> GetEnumerator() => Items.Select(e => (T)Node.Wrap(Document, e)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

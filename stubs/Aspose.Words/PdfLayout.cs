@@ -88,32 +88,32 @@ namespace Aspose.Words
             if (draw && format.PageBreakBefore && _y > Margin)
                 NewPage();
             _y += format.SpaceBefore;
-            var words = Words(paragraph).ToList();
-            var line = new List<Word>();
-            double LineWidth(IEnumerable<Word> ws) => ws.Sum(w => _graphics.MeasureString(w.Text, w.Font).Width);
+            var line = new List<(Word Word, double Width)>();
+            var lineWidth = 0.0;
             void Flush()
             {
-                var height = line.Count == 0 ? 11 * 1.2 : line.Max(w => w.Font.Size) * 1.2;
+                var height = line.Count == 0 ? 11 * 1.2 : line.Max(w => w.Word.Font.Size) * 1.2;
                 if (draw && _y + height > Bottom)
                     NewPage();
                 if (draw)
                 {
                     var left = format.Alignment switch
                     {
-                        ParagraphAlignment.Center => x + (width - LineWidth(line)) / 2,
-                        ParagraphAlignment.Right => x + width - LineWidth(line),
+                        ParagraphAlignment.Center => x + (width - lineWidth) / 2,
+                        ParagraphAlignment.Right => x + width - lineWidth,
                         _ => x,
                     };
-                    foreach (var w in line)
+                    foreach (var (w, wordWidth) in line)
                     {
                         _graphics.DrawString(w.Text, w.Font, w.Brush, new XPoint(left, _y + w.Font.Size), XStringFormats.Default);
-                        left += _graphics.MeasureString(w.Text, w.Font).Width;
+                        left += wordWidth;
                     }
                 }
                 _y += height;
                 line.Clear();
+                lineWidth = 0;
             }
-            foreach (var word in words)
+            foreach (var word in Words(paragraph))
             {
                 if (word.PageBreak)
                 {
@@ -122,9 +122,11 @@ namespace Aspose.Words
                         NewPage();
                     continue;
                 }
-                if (line.Count > 0 && LineWidth(line.Append(word)) > width)
+                var measured = _graphics.MeasureString(word.Text, word.Font).Width;
+                if (line.Count > 0 && lineWidth + measured > width)
                     Flush();
-                line.Add(word);
+                line.Add((word, measured));
+                lineWidth += measured;
             }
             Flush();
             _y += format.SpaceAfter;

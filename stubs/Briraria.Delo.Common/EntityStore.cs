@@ -103,7 +103,13 @@ namespace Briraria.Delo.Common
                 return rows.ToList();
         }
 
-        public EntityBase Find(EntityBaseRef r) => Table(r.Table).FirstOrDefault(e => e.Key == r.Key);
+        public EntityBase Find(EntityBaseRef r)
+        {
+            if (!_tables.TryGetValue(r.Table, out var rows))
+                return null;
+            lock (rows)
+                return rows.FirstOrDefault(e => e.Key == r.Key);
+        }
 
         public void Put(EntityBase entity)
         {

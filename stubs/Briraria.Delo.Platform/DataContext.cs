@@ -11,6 +11,7 @@ namespace Briraria.Delo.Platform.Storage.Model;
 
 public class DataContext : DbContext, IDataContext
 {
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> _created = new();
     private readonly IConfiguration _configuration;
     private readonly IServiceProvider _serviceProvider;
 
@@ -18,7 +19,7 @@ public class DataContext : DbContext, IDataContext
     {
         _configuration = configuration;
         _serviceProvider = serviceProvider;
-        Database.EnsureCreated();
+        _created.GetOrAdd(_configuration.GetConnectionString("DataContext") ?? "", _ => Database.EnsureCreated());
     }
 
     public IQueryable<IReportClaim> ReportClaims => Set<ReportClaim>();
