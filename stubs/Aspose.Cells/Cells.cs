@@ -315,9 +315,13 @@ namespace Aspose.Cells
                 Sheet.ShiftRows(rowIndex + totalRows, Sheet.LastRowNum, -totalRows);
         }
 
+        /// <summary>One past the last column any row of the sheet uses.</summary>
+        internal static int ColumnsUsed(ISheet sheet)
+            => Enumerable.Range(0, sheet.LastRowNum + 1).Select(sheet.GetRow).Where(r => r != null).Select(r => (int)r.LastCellNum).DefaultIfEmpty(0).Max();
+
         public void DeleteColumn(int columnIndex)
         {
-            var last = Enumerable.Range(0, Sheet.LastRowNum + 1).Select(Sheet.GetRow).Where(r => r != null).Select(r => (int)r.LastCellNum).DefaultIfEmpty(0).Max();
+            var last = ColumnsUsed(Sheet);
             for (var r = 0; r <= Sheet.LastRowNum; r++)
             {
                 if (Sheet.GetRow(r) is not { } row)
@@ -522,7 +526,7 @@ namespace Aspose.Cells
                 }
                 foreach (var merged in from.MergedRegions)
                     to.AddMergedRegion(merged);
-                for (var c = 0; c <= from.GetRow(from.FirstRowNum)?.LastCellNum; c++)
+                for (int c = 0, columns = Cells.ColumnsUsed(from); c < columns; c++)
                     to.SetColumnWidth(c, from.GetColumnWidth(c));
                 to.IsSelected = from.IsSelected;
             }
