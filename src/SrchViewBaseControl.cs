@@ -117,7 +117,8 @@ namespace Briraria.Delo.Srch
                     view.SRCH_VIEW_DESC_List.Where(vd => vd.ROW_NUM == 0).OrderBy(vd => vd.COLUMN_NUM))
             {
                 string exp = feViewBuilder.FeExp(fe, view.SRCH_KIND_NAME);
-                Formater.LocalScope.PutValue("$col" + i++, exp);
+                if (exp != null)
+                    Formater.LocalScope.PutValue("$col" + i++, exp);
             }
 
             // Тело таблицы, первая строка (строка 1)

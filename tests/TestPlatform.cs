@@ -8,8 +8,11 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Briraria.Delo.Srch.Tests;
 
-/// <summary>A template library of the tests' search kinds (resource TestTemplates.xml).</summary>
-public class TestTemplates : TemplatesLibrary;
+/// <summary>A template library of the tests' search kinds (resource TestTemplates.xml), with a function of its own.</summary>
+public class TestTemplates : TemplatesLibrary
+{
+    public override void RegisterFunctions(Briraria.Delo.Utils.DataScope ds) => ds.RegisterFunc<string>("Upper()", text => text.ToUpperInvariant());
+}
 
 /// <summary>A host's services on a fresh SQLite file and storage folder of the test's own.</summary>
 public sealed class TestPlatform : IDisposable

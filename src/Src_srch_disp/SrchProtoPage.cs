@@ -55,6 +55,8 @@ namespace Briraria.Delo.Srch
             if (CurrentRequest == null && viewId.HasValue && viewId != 0)
             {
                 CurrentRequest = EntityHelper.Load<SRCH_REQUEST_Entity>(new SRCH_REQUEST_Ref(viewId.Value));
+                if (SrchReqParams != null && SrchReqParams.SrchRequest == null)
+                    SrchReqParams.SrchRequest = CurrentRequest;
             }
             if (CurrentRequest == null)
             {

@@ -1,6 +1,7 @@
 // Stand-in for Aspose.Cells: the members XlsxBuilder, WorksheetBuilderHelper and CellsHelper use, handing on
-// to NPOI (.xlsx and .xls): worksheets, cells, rows, ranges, merges, styles, autofit; saving converts between
-// the two formats when asked for the other one. Charts are in Charts.cs.
+// to NPOI (.xlsx and .xls): worksheets, cells, rows, ranges, merges, styles, autofit (in DejaVu Sans where
+// a cell's font is not installed); saving converts between the two formats when asked for the other one.
+// Charts are in Charts.cs.
 using System.Drawing;
 using Aspose.Cells.Charts;
 using Aspose.Cells.Properties;
@@ -336,6 +337,16 @@ namespace Aspose.Cells
             }
             for (var c = columnIndex; c < last; c++)
                 Sheet.SetColumnWidth(c, Sheet.GetColumnWidth(c + 1));
+            for (var i = Sheet.NumMergedRegions - 1; i >= 0; i--)
+            {
+                var m = Sheet.GetMergedRegion(i);
+                if (m.LastColumn < columnIndex)
+                    continue;
+                Sheet.RemoveMergedRegion(i);
+                var first = m.FirstColumn > columnIndex ? m.FirstColumn - 1 : m.FirstColumn;
+                if ((m.LastColumn - first) * (m.LastRow - m.FirstRow + 1) > 1)
+                    Sheet.AddMergedRegion(new CellRangeAddress(m.FirstRow, m.LastRow, first, m.LastColumn - 1));
+            }
         }
     }
 
@@ -374,7 +385,22 @@ namespace Aspose.Cells
 
         public void AutoFitColumns() => UsedColumns().ToList().ForEach(AutoFitColumn);
 
-        public void AutoFitColumn(int columnIndex) => Sheet.AutoSizeColumn(columnIndex, true);
+        /// <summary>Measured by NPOI in the cells' fonts; a font the machine lacks is measured as DejaVu Sans meanwhile.</summary>
+        public void AutoFitColumn(int columnIndex)
+        {
+            var missing = Enumerable.Range(0, Sheet.LastRowNum + 1).Select(r => SheetUtil.GetCellWithMerges(Sheet, r, columnIndex)?.CellStyle.GetFont(Book))
+                .Append(Book.GetFontAt(0)).Where(f => f != null && !SixLabors.Fonts.SystemFonts.TryGet(f.FontName, out _)).DistinctBy(f => f.Index)
+                .Select(f => (Font: f, f.FontName)).ToList();
+            missing.ForEach(m => m.Font.FontName = "DejaVu Sans");
+            try
+            {
+                Sheet.AutoSizeColumn(columnIndex, true);
+            }
+            finally
+            {
+                missing.ForEach(m => m.Font.FontName = m.FontName);
+            }
+        }
 
         public void AutoFitColumns(int firstColumn, int lastColumn)
         {

@@ -1,6 +1,6 @@
 // Stand-in for the Delo server's search (Briraria.Delo.Common): criteria (field = value, '|' alternatives,
 // '%' patterns, paths into lists), order ("FIELD ASC|FIELD DESC") and pages over the entity store;
-// loads give each work context its own copies.
+// loads give each work context its own copies; a search stops when the work context's request is aborted.
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
@@ -110,6 +110,7 @@ namespace Briraria.Delo.Common
         /// <summary>The page of rows the arguments select; TotalRecords gets the count of all.</summary>
         internal static List<EntityBase> Select(SearchArguments sa)
         {
+            WorkContext.Current.RequestAborted.ThrowIfCancellationRequested();
             IEnumerable<EntityBase> rows = Store.Table(sa.Result ?? "")
                 .Where(e => sa.Criteria.Where(c => !string.IsNullOrEmpty(c.Value)).All(c => Matches(e, sa, c.Key, c.Value)));
             IOrderedEnumerable<EntityBase> ordered = null;

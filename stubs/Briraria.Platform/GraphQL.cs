@@ -1,5 +1,6 @@
 // Stand-in for Briraria.Platform.GraphQL: the custom-API attributes and a plain executor that answers a
-// query field by its name, binding the method's arguments from JSON (no GraphQL server is rebuilt).
+// query field by its name, binding the method's arguments and their fields from JSON by name, in any
+// case (no GraphQL server is rebuilt).
 using System.Reflection;
 using System.Text.Json;
 using Briraria.Delo.Platform.Storage.Model;
@@ -34,6 +35,8 @@ namespace Briraria.Platform.GraphQL.CustomResolving
 
     public class GraphQLExecutor(IServiceProvider serviceProvider, IEnumerable<CustomApi> apis)
     {
+        private static readonly JsonSerializerOptions ArgumentOptions = new() { PropertyNameCaseInsensitive = true };
+
         public async Task<object> ExecuteAsync(RequestType requestType, string fieldName, string argumentsJson, CancellationToken cancellationToken = default)
         {
             var (type, method) = apis
@@ -49,7 +52,7 @@ namespace Briraria.Platform.GraphQL.CustomResolving
                 if (p.ParameterType == typeof(MiddlewareContextBase))
                     return new MiddlewareContextBase { DataContext = (IDataContext)serviceProvider.GetService(dataContextType), CancellationToken = cancellationToken };
                 var argument = arguments.RootElement.EnumerateObject().FirstOrDefault(a => string.Equals(a.Name, p.Name, StringComparison.OrdinalIgnoreCase));
-                return argument.Value.ValueKind == JsonValueKind.Undefined ? null : argument.Value.Deserialize(p.ParameterType);
+                return argument.Value.ValueKind == JsonValueKind.Undefined ? null : argument.Value.Deserialize(p.ParameterType, ArgumentOptions);
             }).ToArray();
 
             var task = (Task)method.Invoke(ActivatorUtilities.GetServiceOrCreateInstance(serviceProvider, type), values);

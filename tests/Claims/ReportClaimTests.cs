@@ -36,7 +36,7 @@ public class ReportClaimTests : IDisposable
         const string same = """{"request":{"RequestId":5,"Params":[{"CRITERY_NAME":"DEP","VALUE":"0.1."},{"CRITERY_NAME":"DATE","VALUE":"01.01.2026"}]}}""";
         Assert.Equal(true, await executor.ExecuteAsync(RequestType.Query, "claimReportComparison", same));
 
-        const string other = """{"request":{"RequestId":5,"Params":[{"CRITERY_NAME":"DEP","VALUE":"0.2."},{"CRITERY_NAME":"DATE","VALUE":"01.01.2026"}]}}""";
+        const string other = """{"request":{"requestId":5,"params":[{"CRITERY_NAME":"DEP","VALUE":"0.2."},{"CRITERY_NAME":"DATE","VALUE":"01.01.2026"}]}}""";
         var e = await Assert.ThrowsAsync<Exception>(() => executor.ExecuteAsync(RequestType.Query, "claimReportComparison", other));
         Assert.StartsWith("Для сохраняемого отчета обнаружен отложенный запуск", e.Message);
 

@@ -92,9 +92,9 @@ public class DocxPdfBuilderTests
         var blocks = new FragmentFluentBuilder().Add("первый").Italic().NextParagraph().Add("второй").Build();
         builder.WriteMultiParagraphsIntoTableCell(0, 5, 0, blocks, clearCell: true);
         builder.WriteMultiParagraphsIntoTableCell(0, 5, 1, blocks);
-        builder.DeleteCellsFromTableRow(0, new[] { 2 }, 4);
         builder.MergeColumnRowCells(0, 2, 1, 2);
-        builder.ExpandCell(0, 3, 0, 2, 2);
+        ((IOfficeDocument)builder).ExpandCell(tableId: 0, rowIndex: 3, columnIndex: 0, colsToMerge: 2, rowsToMerge: 2);
+        builder.DeleteCellsFromTableRow(0, new[] { 1, 2 }, 4);
         builder.SetRowTextColor(1, AvailableColors.Red);
         builder.SetRowCellTextColor(2, 0, AvailableColors.Blue);
         builder.FitTable(0, AvailableFitBehavior.AutoFitToWindow);
@@ -105,7 +105,7 @@ public class DocxPdfBuilderTests
         Assert.Equal(6, cells.Length);
         Assert.Equal(new[] { "№", "Наименование", "Сумма", "" }, cells[0]);
         Assert.Equal("Бумага", cells[1][1]);
-        Assert.Equal(new[] { "", "+", "", "", "", "", "2", "Ручки" }, cells[2].Concat(cells[3]).Concat(cells[4]));
+        Assert.Equal(new[] { "", "+", "", "", "", "", "2" }, cells[2].Concat(cells[3]).Concat(cells[4]));
         Assert.Equal(new[] { "первыйвторой", "первыйвторой" }, cells[5].Take(2));
         var rows = table.Elements<W.TableRow>().Select(r => r.Elements<W.TableCell>().ToList()).ToList();
         Assert.Equal((W.BorderValues.Double, 16u), (rows[0][3].TableCellProperties.TableCellBorders.TopBorder.Val.Value, rows[0][3].TableCellProperties.TableCellBorders.TopBorder.Size.Value));

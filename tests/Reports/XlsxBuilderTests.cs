@@ -65,6 +65,9 @@ public class XlsxBuilderTests
         builder.CopyRows(4, 6);
         builder.DeleteRow(0);
         builder.DeleteRows(4, 1);
+        builder.MergeRows(15, 1, 1, 3);
+        builder.MergeRows(16, 3, 1, 2);
+        builder.MergeRows(17, 2, 2, 1);
         builder.DeleteColumn(2);
         builder.MergeRows(6, 0, 2, 2);
         builder.MergeRows(8, 0, 1, 3);
@@ -79,7 +82,7 @@ public class XlsxBuilderTests
         Assert.Equal(("вставлена", "Имя", "Бумага", "Ручки", "50.5"), (Text(sheet, 0, 0), Text(sheet, 1, 0), Text(sheet, 2, 0), Text(sheet, 3, 0), Text(sheet, 3, 1)));
         Assert.Equal("7", Text(sheet, 3, 2));
         Assert.Equal(("Ручки", null), (Text(sheet, 4, 0), Text(sheet, 5, 0)));
-        Assert.Equal(new[] { "A7:B8" }, sheet.MergedRegions.Select(m => m.FormatAsString()));
+        Assert.Equal(new[] { "A7:B8", "B16:C16", "C17:D17" }, sheet.MergedRegions.Select(m => m.FormatAsString()).Order());
         Assert.Equal(("Имя", "Бумага", "100"), (Text(sheet, 10, 0), Text(sheet, 11, 0), Text(sheet, 11, 1)));
         Assert.Equal(("Имя", "Значение"), (Text(sheet, 12, 3), Text(sheet, 12, 4)));
         Assert.Null(sheet.GetRow(14)?.GetCell(0));
@@ -115,6 +118,7 @@ public class XlsxBuilderTests
         Assert.Equal(Color.Yellow.ToArgb(), Color.FromArgb(c3.FillForegroundXSSFColor.RGB[0], c3.FillForegroundXSSFColor.RGB[1], c3.FillForegroundXSSFColor.RGB[2]).ToArgb());
         Assert.Equal(new byte[] { 255, 0, 0 }, ((XSSFFont)c3.GetFont(book)).GetXSSFColor().RGB);
         Assert.True(sheet.GetColumnWidth(1) > sheet.GetColumnWidth(3));
+        Assert.True(sheet.GetColumnWidth(0) >= 6 * 256, "a Cyrillic line of 6 letters in a font the machine lacks");
         Assert.True(sheet.GetRow(1).HeightInPoints > sheet.GetRow(0).HeightInPoints);
     }
 

@@ -53,15 +53,15 @@ public class DispatchTests : IDisposable
     public async Task AnUnknownProcessorIsCompiledOnceFromItsSource()
     {
         var source = Path.Combine(_platform.Folder, "hello.cshtml");
-        File.WriteAllText(source, "@inherits Briraria.Delo.Srch.Reports.ProtoRep\n<b>@GetRequestParam(\"who\")</b>");
+        File.WriteAllText(source, "@inherits Briraria.Delo.Srch.Reports.ProtoRep\n<b class=\"c @GetRequestParam(\"who\")\">@GetRequestParam(\"who\")</b>");
         var service = _platform.Get<ISrchRenderService>();
 
         var first = await service.GetAnswer("hello", "validate", Request(("who", "<мир>")), 1, default);
-        Assert.Equal("<b>&lt;мир&gt;</b>", first.Text());
+        Assert.Equal("<b class=\"c &lt;мир&gt;\">&lt;мир&gt;</b>", first.Text());
         File.WriteAllText(source, "@inherits Briraria.Delo.Srch.Reports.ProtoRep\nchanged");
         var second = await service.GetAnswer("hello", "validate", Request(("who", "вам")), 1, default);
         Assert.NotSame(first, second);
-        Assert.Equal("<b>вам</b>", second.Text());
+        Assert.Equal("<b class=\"c вам\">вам</b>", second.Text());
 
         await Assert.ThrowsAsync<KeyNotFoundException>(() => service.GetAnswer("missing", "Fill", Request(), 1, default));
     }

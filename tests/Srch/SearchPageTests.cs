@@ -76,12 +76,19 @@ public class SearchPageTests : IDisposable
         var print = Page("print").Text();
         Assert.Equal(5, print.Split("data-id=").Length - 1);
         Assert.Contains("&lt;отпусков&gt;", print);
+
+        using var cancelled = new CancellationTokenSource();
+        cancelled.Cancel();
+        Assert.ThrowsAny<OperationCanceledException>(() => _platform.Get<ISrchRenderService>()
+            .RenderToPumpWr(new SrchProtoPage(), "html", Request(("srch_kind_name", "docs")), 1, new Briraria.Delo.Abstractions.Http.PumpWriter(new MemoryStream()), cancelled.Token).GetAwaiter().GetResult());
     }
 
     [Fact]
     public void RequestViewAndResultControlAreChosen()
     {
-        Assert.Equal(110, Page("html", user: 2).CurrentView.ISN_VIEW);
+        var usersView = Page("html", user: 2);
+        Assert.Equal(110, usersView.CurrentView.ISN_VIEW);
+        Assert.StartsWith("<table class=\"srch\"><tr class=\"head\"><th></th><th class=\"muted sortup\">№</th></tr><tr class=\"body\" data-id=\"3\"><td>1</td><td><div class=\"cCont\">1-Вх</div></td>", usersView.Text());
         Assert.Equal(100, Page("html", user: 2, request: Request(("srch_kind_name", "docs"), ("isn_view", "100"))).CurrentView.ISN_VIEW);
         Assert.Equal(100, Page("html", user: 2).CurrentView.ISN_VIEW);
 
@@ -91,9 +98,7 @@ public class SearchPageTests : IDisposable
 
         Assert.Equal(120, Page("html", request: Request(("srch_kind_name", "armfilter1"))).CurrentView.ISN_VIEW);
         Assert.Equal(130, Page("html", request: Request(("srch_kind_name", "mtg_meeting"))).CurrentView.ISN_VIEW);
-        var dossier = Request(("srch_kind_name", "wfolderA"));
-        dossier.SrchRequest = new SRCH_REQUEST_Entity { PARAMS = "vcMode=repeat" };
-        Assert.Equal("Rc().FREE_NUM_Repeat", Page("html", request: dossier).CurrentView.SRCH_VIEW_DESC_List.Single().BLOCK_ID);
+        Assert.Equal("Rc().FREE_NUM_Repeat", Page("html", request: Request(("isn_request", "510"))).CurrentView.SRCH_VIEW_DESC_List.Single().BLOCK_ID);
         Assert.Equal("Rc().FREE_NUM", Page("html", request: Request(("srch_kind_name", "wfolderA"))).CurrentView.SRCH_VIEW_DESC_List.Single().BLOCK_ID);
     }
 

@@ -88,7 +88,8 @@ public class ViewFactoryTests : IDisposable
         consumer.tmpls["docs.num"].Render();
         consumer.tmpls["docs.date"].Render();
         consumer.tmpls["mark"].Render();
-        Assert.Equal("1-П02.11.2026*1-П", output.ToString());
+        consumer.tmpls["any.upper"].Render();
+        Assert.Equal("1-П02.11.2026*1-ПО ГРАФИКЕ <ОТПУСКОВ>", output.ToString());
         Assert.Throws<NotImplementedException>(() => Factory.GetView<RzLib>("Nothing"));
     }
 

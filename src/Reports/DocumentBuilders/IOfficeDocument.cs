@@ -30,7 +30,7 @@ namespace Briraria.Delo.Srch.Reports.DocumentBuilders
         void CreateRowsCopy(int tableId, int startIndex, int count, bool clearCellsContent = false);
         void AddCellsAfter(int tableId, int rowIndex, int columnIndex, int numberOfCellsToAdd, AvailableBorderLineTypes borderStyle = AvailableBorderLineTypes.None,int borderWidth = 1);
         void MergeColumnRowCells(int tableId, int columnIndex, int startRowIndex, int rowsToMerge);
-        void ExpandCell(int tableId, int columnIndex, int rowIndex, int colsToMerge, int rowsToMerge);
+        void ExpandCell(int tableId, int rowIndex, int columnIndex, int colsToMerge, int rowsToMerge);
         void RemoveTableFromDocument(int tableId);
         void RemoveTableRow(int tableId, int rowId);
         void DeleteCellsFromTableRow(int tableId, int[] columns, int row);

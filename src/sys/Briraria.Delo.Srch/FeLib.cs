@@ -24,7 +24,9 @@ namespace Briraria.Delo.Srch.Rz
 
 		public override Task ExecuteAsync()
 		{
-			var templates = StaticServiceProvider.GetService<TemplatesManager>().SupportedTemplates(_srchKindName)
+			var templatesManager = StaticServiceProvider.GetService<TemplatesManager>();
+			templatesManager.RegisterFunctions(_scope, _srchKindName);
+			var templates = templatesManager.SupportedTemplates(_srchKindName)
 				.Where(t => !string.IsNullOrEmpty(t.Body)).ToList();
 			foreach (var t in templates)
 				_formater.LocalScope.PutValue(t.Name, t.Body.Trim());

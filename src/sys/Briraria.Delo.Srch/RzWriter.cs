@@ -22,5 +22,27 @@ namespace Briraria.Delo.Srch.Rz
 			if (value != null)
 				_tw.Write(WebUtility.HtmlEncode(Convert.ToString(value)));
 		}
+
+		private string _attributeSuffix;
+
+		public void BeginWriteAttribute(string name, string prefix, int prefixOffset, string suffix, int suffixOffset, int attributeValuesCount)
+		{
+			_attributeSuffix = suffix;
+			_tw.Write(prefix);
+		}
+
+		public void WriteAttributeValue(string prefix, int prefixOffset, object value, int valueOffset, int valueLength, bool isLiteral)
+		{
+			_tw.Write(prefix);
+			if (isLiteral)
+				_tw.Write(value);
+			else
+				Write(value);
+		}
+
+		public void EndWriteAttribute()
+		{
+			_tw.Write(_attributeSuffix);
+		}
 	}
 }

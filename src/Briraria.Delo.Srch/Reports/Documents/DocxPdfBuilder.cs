@@ -286,7 +286,7 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
         var table = GetDocumentTable(tableId);
         var currentRow = table.Rows[row];
         
-        foreach (var cellIndex in columns)
+        foreach (var cellIndex in columns.OrderByDescending(c => c))
         {
             currentRow.Cells[cellIndex].Remove();
         }
