@@ -408,13 +408,13 @@ namespace Briraria.Delo.Srch
             else
                 ClearPrevDecorData();
 
-            if (DecorPageNum * DecorPageSize > PageSize)
+            if (DecorPageNum > 0 && DecorPageNum * DecorPageSize >= PageSize)
                 return false;
 
             DecorPageNum++;
             int recsPerPageOrig = Args.RecordsPerPage;
             Args.RecordsPerPage = Math.Min(Args.RecordsPerPage, DecorPageSize);
-            Args.StartRowIndex += (DecorPageNum - 1) * DecorPageSize;
+            Args.StartRowIndex += DecorPageNum > 1 ? DecorPageSize : 0;
             if (PageSizeRequest > 0) //Если задали заранее размер страницы, то искать надо именно столько записей на страницу
                 Args.RecordsPerPage = PageSizeRequest;
 

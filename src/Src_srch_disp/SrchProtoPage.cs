@@ -87,18 +87,22 @@ namespace Briraria.Delo.Srch
             SetSearchArguments(ResultControl.Args);
 
             var vcmode = GetVcMode();
-            if (!string.IsNullOrEmpty(vcmode))
+            //просмотр из общего кэша меняется на время построения, поэтому одним запросом за раз
+            lock (CurrentView)
             {
-                CorrectView(CurrentView, vcmode);
-            }
-            else
-            {
-                UnCorrectView(CurrentView);
-            }
-            //если используется, то нужно передать CurrentView
-            if (ResultControl is IUseSrchView useSrchView)
-            {
-                useSrchView.LoadView(CurrentView, SrchReqParams);
+                if (!string.IsNullOrEmpty(vcmode))
+                {
+                    CorrectView(CurrentView, vcmode);
+                }
+                else
+                {
+                    UnCorrectView(CurrentView);
+                }
+                //если используется, то нужно передать CurrentView
+                if (ResultControl is IUseSrchView useSrchView)
+                {
+                    useSrchView.LoadView(CurrentView, SrchReqParams);
+                }
             }
         }
 

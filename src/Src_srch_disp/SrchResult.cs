@@ -161,7 +161,7 @@ namespace Briraria.Delo.Srch
         public virtual IEnumerable<T> PageRowsPK<T>(Func<long, T> refCreator)
         {
             var lst = MarkedIds.PrevPKs;
-            for (int i = (this.PageNum - 1) * this.Args.RecordsPerPage; i != this.PageNum * this.Args.RecordsPerPage; i++)
+            for (int i = (this.PageNum - 1) * this.Args.RecordsPerPage; i != this.PageNum * this.Args.RecordsPerPage && i < lst.Length; i++)
                 yield return refCreator(lst[i]);
         }
     }

@@ -348,7 +348,7 @@ namespace Aspose.Words
         public Color Color
         {
             get => P.Color?.Val?.Value is { Length: 6 } hex ? Color.FromArgb(int.Parse("FF" + hex, NumberStyles.HexNumber)) : Color.Empty;
-            set => P.Color = new W.Color { Val = $"{value.R:X2}{value.G:X2}{value.B:X2}" };
+            set => P.Color = value.IsEmpty ? null : new W.Color { Val = $"{value.R:X2}{value.G:X2}{value.B:X2}" };
         }
     }
 

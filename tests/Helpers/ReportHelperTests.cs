@@ -16,6 +16,7 @@ public class ReportHelperTests : IDisposable
         _platform.OpenAs(1);
         Assert.Equal("0.1.", ReportHelper.GetReportCards("%"));
         Assert.Equal("0.1.", ReportHelper.GetReportCards("0.1."));
+        Assert.Equal("0.1.", ReportHelper.GetReportCards(null));
         ReportHelper.ValidateCards("0.1.");
         ReportHelper.ValidateCards("");
 
@@ -36,6 +37,7 @@ public class ReportHelperTests : IDisposable
         Assert.Equal("(ISN in (1, 2.5))", ReportHelper.SubReplace_InLike("@ISN@", "1|2.5", numeric: true));
         Assert.Equal("(ISN in ('1', 'x'))", ReportHelper.SubReplace_InLike("@ISN@", "1|x", numeric: true));
         Assert.Equal("(1=1)", ReportHelper.SubReplace_InLike("@ISN@", ""));
+        Assert.Equal("(1=1)", ReportHelper.SubReplace_InLike("@ISN@", null, numeric: true));
         Assert.Equal("(not (DUE in ('0.1.')))", ReportHelper.SubReplace_InLike("@not DUE@", "0.1."));
 
         var many = string.Join("|", Enumerable.Range(1, 1801));

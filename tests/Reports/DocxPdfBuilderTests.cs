@@ -120,6 +120,10 @@ public class DocxPdfBuilderTests
         Assert.Equal("5000", table.GetFirstChild<W.TableProperties>().TableWidth.Width.Value);
 
         builder = BuilderHelper.Create<DocxPdfBuilder>(Template());
+        builder.SetRowTextColor(1, AvailableColors.Red);
+        Assert.Equal("FF0000", Saved(builder).Descendants<W.TableRow>().ElementAt(1).Descendants<W.Color>().First().Val.Value);
+
+        builder = BuilderHelper.Create<DocxPdfBuilder>(Template());
         builder.RemoveTableFromDocument(0);
         Assert.Empty(Saved(builder).Elements<W.Table>());
         Assert.Throws<ArgumentException>(() => builder.RemoveTableRow(0, 0));
@@ -133,7 +137,7 @@ public class DocxPdfBuilderTests
             new ParagraphFragment { ParagraphAlignmet = AvailableParagraphAlignments.Center, SpaceAfter = 12 });
         builder.InsertBreak(AvailableBreakTypes.PageBreak);
         builder.SetParagraphFormat(new ParagraphFragment());
-        builder.WriteTextInDocument(new TextFragment { Text = "Текст", AllCaps = true }, new ParagraphFragment());
+        builder.WriteTextInDocument(new TextFragment { Text = "Текст", AllCaps = true, IsUnderline = true, TextColor = AvailableColors.Red }, new ParagraphFragment());
         var table = new TableFragment();
         var first = new RowModel();
         first.AddCell(new CellModel(new CellFragment { Width = 1, HorizontalCellMerge = AvailableCellMerge.First }, new TextFragment { Text = "A" }));
@@ -152,6 +156,7 @@ public class DocxPdfBuilderTests
         Assert.NotNull(heading.Descendants<W.Bold>().FirstOrDefault());
         Assert.Contains(body.Descendants<W.Break>(), b => b.Type?.Value == W.BreakValues.Page);
         Assert.Contains(body.Descendants<W.Caps>(), c => c.Ancestors<W.Paragraph>().First().InnerText == "Текст");
+        Assert.Equal(("FF0000", "Текст"), (body.Descendants<W.Color>().Single().Val.Value, body.Descendants<W.Underline>().Single().Ancestors<W.Paragraph>().First().InnerText));
         var cells = body.Elements<W.Table>().Single().Descendants<W.TableCell>().ToList();
         Assert.Equal(new[] { "A", "B", "C", "D" }, cells.Select(c => c.InnerText));
         Assert.Equal(("1250", "3750"), (cells[0].TableCellProperties.TableCellWidth.Width.Value, cells[1].TableCellProperties.TableCellWidth.Width.Value));
@@ -167,6 +172,11 @@ public class DocxPdfBuilderTests
         builder.InsertBreak(AvailableBreakTypes.PageBreak);
         builder.RemoveEmptyPagesAfterPageBreaks();
         Assert.DoesNotContain(Saved(builder).Descendants<W.Break>(), b => b.Type?.Value == W.BreakValues.Page);
+        builder = Written("Текст");
+        builder.InsertBreak(AvailableBreakTypes.PageBreak);
+        builder.WriteTextInDocument(new TextFragment { Text = "Итого" }, new ParagraphFragment());
+        builder.RemoveEmptyPagesAfterPageBreaks();
+        Assert.Equal(("Итого", 0), (Texts(Saved(builder)).Last(t => t.Length > 0), Saved(builder).Descendants<W.Break>().Count()));
 
         builder = BuilderHelper.Create<DocxPdfBuilder>(Template());
         builder.MoveTableToNextPage();

@@ -32,6 +32,8 @@ public class FragmentTests
         Assert.All(first.Runs, r => Assert.Equal("Arial", r.FontName));
         Assert.True(first.Runs[1].IsItalic && first.Runs[1].IsUnderline);
         Assert.Equal(AvailableColors.Red, first.Runs[1].TextColor);
+        first.Runs[1].Reset();
+        Assert.Null(first.Runs[1].TextColor);
         Assert.Equal(AvailableParagraphAlignments.Right, first.Format.ParagraphAlignmet);
         Assert.Equal(6, first.Format.SpaceBefore);
 

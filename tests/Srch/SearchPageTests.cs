@@ -32,6 +32,11 @@ public class SearchPageTests : IDisposable
         }
     }
 
+    public class DecorControl : SrchViewBaseControl
+    {
+        public DecorControl() => DecorPageSize = 2;
+    }
+
     public class OrderProbe : SrchViewBaseControl
     {
         public SearchArguments Order(string sort, string argsOrder = null)
@@ -155,6 +160,21 @@ public class SearchPageTests : IDisposable
         var result = JsonSerializer.Deserialize<SrchResultParams>(page.SrchResultParams());
         Assert.Equal((100L, "2:3", "2", 1, 5, "NUM DESC"), (result.IsnView, result.MarkedValue, result.CurrentRowID, result.CurrentRowNumInPage, result.TotalRecords, result.OrderBy));
         Assert.Equal(new long[] { 4, 2 }, page.PageRowsPK(isn => isn));
+        page.PageNum = 3;
+        Assert.Single(page.PageRowsPK(isn => isn));
+    }
+
+    [Fact]
+    public void DecorPagesMakeUpTheWholePage()
+    {
+        _platform.Get<SrchViewFactory>().RegisterBaseControl<DecorControl>("docs");
+        int Rows(string method)
+        {
+            var output = new MemoryStream();
+            _platform.Get<ISrchRenderService>().RenderToPumpWr(new SrchProtoPage(), method, Request(("srch_kind_name", "docs")), 1, new Briraria.Delo.Abstractions.Http.PumpWriter(output), default).Wait();
+            return System.Text.Encoding.UTF8.GetString(output.ToArray()).Split("data-id=").Length - 1;
+        }
+        Assert.Equal((2, 5), (Rows("html"), Rows("print")));
     }
 
     [Fact]

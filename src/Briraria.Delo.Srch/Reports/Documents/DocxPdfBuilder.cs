@@ -66,7 +66,7 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
     public void SetRowTextColor(int rowIndex, AvailableColors color)
     {
         //Строка таблицы
-        Row row = _cachedTable.Rows[rowIndex];
+        Row row = (_cachedTable ?? GetDocumentTable(0)).Rows[rowIndex];
         Color textColor = color.ToColor();
         //Устанавливаем цвет
         foreach (Cell cell in row.Cells)
@@ -86,7 +86,7 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
     public void SetRowCellTextColor(int rowIndex, int columnIndex, AvailableColors color)
     {
         //Строка таблицы
-        Row row = _cachedTable.Rows[rowIndex];
+        Row row = (_cachedTable ?? GetDocumentTable(0)).Rows[rowIndex];
         Cell cell = row.Cells[columnIndex];
         Color textColor = color.ToColor();
         //Устанавливаем цвет
@@ -639,7 +639,7 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
     {
         var paragraphs = _document.GetChildNodes(NodeType.Paragraph, true);
         
-        foreach (var paragraph in paragraphs.OfType<Paragraph>())
+        foreach (var paragraph in paragraphs.OfType<Paragraph>().ToList())
         {
             if (!paragraph.ParagraphFormat.PageBreakBefore &&
                 !paragraph.GetText().Contains(ControlChar.PageBreak)) continue;
@@ -650,6 +650,15 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
             if (nextParagraph != null && 
                 (!(paragraph.ParentNode is Body) || !IsLastParagraphInSection(paragraph)))
                 continue;
+
+            //Параграф с текстом остается, удаляется только разрыв
+            if (paragraph.GetText().Any(c => !char.IsWhiteSpace(c) && !char.IsControl(c)))
+            {
+                paragraph.ParagraphFormat.PageBreakBefore = false;
+                foreach (var run in paragraph.Runs.OfType<Run>().Where(r => r.Text.Contains(ControlChar.PageBreak)))
+                    run.Text = run.Text.Replace(ControlChar.PageBreak, string.Empty);
+                continue;
+            }
 
             paragraph.Remove();
         }
@@ -798,5 +807,7 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
         _builder.Font.Italic = textFragment.IsItalic;
         _builder.Font.AllCaps = textFragment.AllCaps;
         _builder.Font.Name = textFragment.FontName;
+        _builder.Font.Underline = textFragment.IsUnderline ? Underline.Single : Underline.None;
+        _builder.Font.Color = textFragment.TextColor?.ToColor() ?? Color.Empty;
     }
 }

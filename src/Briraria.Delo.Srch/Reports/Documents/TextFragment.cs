@@ -15,6 +15,7 @@ namespace Briraria.Delo.Srch.Reports.Documents
             Text = string.Empty;
             AllCaps = false;
             IsUnderline = false;
+            TextColor = null;
             base.Reset();
         }
 

@@ -72,7 +72,7 @@ namespace Briraria.Delo.Srch.Helpers
             strField = isNotField ? strField[5..^1] : strField[1..^1];
             retVal = string.IsNullOrEmpty(strDue) ? "1=1" : GetInLikeString(strDue, strField, ref isNotField);
             // Если среди due есть числовые значения, то для них нужно делать точное сравнение
-            if (numeric && strDue != "%" && IsNumericDue(strDue))
+            if (numeric && !string.IsNullOrEmpty(strDue) && strDue != "%" && IsNumericDue(strDue))
             {
                 retVal = retVal.Replace("'", "");
             }
@@ -320,6 +320,9 @@ namespace Briraria.Delo.Srch.Helpers
 
         private static string GetValidCardDues(string DUEs)
         {
+            if (String.IsNullOrEmpty(DUEs))
+                DUEs = "%";
+
             USER_CL_Entity user = WorkContext.Current.User();
             var arrDUEs = DUEs.Split('|');
 
