@@ -143,20 +143,20 @@ namespace Briraria.Delo.Srch
             }
 
             // защита от двойных разделителей (не идеально: разделитель+пробелы+разделитель)
-            bool wp = false;
+            bool afterDelimiter = false;
             for (int k = 0; k < ts.Length; k++)
             {
                 if (ts[k] == null)
                     continue;
                 if (ts[k].IsDelimeter())
                 {
-                    if (wp)
+                    if (afterDelimiter)
                         ts[k] = null;
                     else
-                        wp = true;
+                        afterDelimiter = true;
                 }
                 else
-                    wp = false;
+                    afterDelimiter = false;
             }
 
             // формирование последней конкатенации
@@ -164,24 +164,24 @@ namespace Briraria.Delo.Srch
             {
                 if (ts[k] != null)
                 {
-                    string fs1 = ""; // Формат поля
+                    string fieldFormat = ""; // Формат поля
                     if (ts[k].IsDelimeter())
-                        fs1 = ts[k].Body;
+                        fieldFormat = ts[k].Body;
                     else
                     {
                         string prms = ViewDescParams(fs[k]);
                         string postparams = (prms != "" ? "}}" : "");
-                        fs1 =
+                        fieldFormat =
                             // надпись перед блоком 
                             "{label$({'" + HttpUtility.HtmlEncode(fs[k].LABEL) + "&colon;&nbsp;'})}" +
                             // блок в label$
                             "{" + prms +
                             ts[k].SOURCE + "=>" + SkipTabulation(ts[k].Body) +
                             postparams + "&nbsp;}";
-                        fs1 = WrapInBlock(fs[k], fs1);
+                        fieldFormat = WrapInBlock(fs[k], fieldFormat);
                     }
 
-                    s += fs1;
+                    s += fieldFormat;
                 }
             }
 

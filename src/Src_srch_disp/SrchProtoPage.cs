@@ -50,11 +50,11 @@ namespace Briraria.Delo.Srch
 
         private void InitControls()
         {
-            var viewId = GetIntArgNull("isn_request");
+            var argIsn = GetIntArgNull("isn_request");
 
-            if (CurrentRequest == null && viewId.HasValue && viewId != 0)
+            if (CurrentRequest == null && argIsn.HasValue && argIsn != 0)
             {
-                CurrentRequest = EntityHelper.Load<SRCH_REQUEST_Entity>(new SRCH_REQUEST_Ref(viewId.Value));
+                CurrentRequest = EntityHelper.Load<SRCH_REQUEST_Entity>(new SRCH_REQUEST_Ref(argIsn.Value));
                 if (SrchReqParams != null && SrchReqParams.SrchRequest == null)
                     SrchReqParams.SrchRequest = CurrentRequest;
             }
@@ -68,8 +68,8 @@ namespace Briraria.Delo.Srch
                 CurrentRequest.SRCH_KIND_NAME = "armfilter1|2";
             }
 
-            viewId = GetIntArgNull("isn_view");
-            long? argViewIsn = viewId == null ? MemoryCache.Get<long?>("ISN_" + SRCH_KIND_NAME + "#" + UserContext.Current.USER_CL.ISN_LCLASSIF) : ((long)viewId);
+            argIsn = GetIntArgNull("isn_view");
+            long? argViewIsn = argIsn == null ? MemoryCache.Get<long?>("ISN_" + SRCH_KIND_NAME + "#" + UserContext.Current.USER_CL.ISN_LCLASSIF) : argIsn;
             if (argViewIsn != null)
             {
                 CurrentView = MemoryCache.Get<SRCH_VIEW_Entity>("VIEW#" + argViewIsn);

@@ -142,9 +142,9 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
 
     public void AddExternalTypesToReportEngine(Type[] types)
     {
-        foreach (var Type in types)
+        foreach (var type in types)
         {
-            _engine.KnownTypes.Add(Type);
+            _engine.KnownTypes.Add(type);
         }
     }
 
@@ -376,9 +376,9 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
         int rowsToMerge)
     {
         // Find the cell that will be horizontally merged.
-        var document = GetDocumentTable(tableId);
+        var table = GetDocumentTable(tableId);
         
-        var currentRow = document.Rows[rowIndex];
+        var currentRow = table.Rows[rowIndex];
         var currentCell = currentRow.Cells[columnIndex];
 
         // Горизонтальное объединение ячеек
@@ -393,14 +393,14 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
         currentCell.CellFormat.VerticalMerge = CellMerge.First;
         for (var i = 1; i < rowsToMerge; i++)
         {
-            var currentRow1 = document.Rows[rowIndex + i];
-            var currentCell1 = currentRow1.Cells[columnIndex];
+            var mergedRow = table.Rows[rowIndex + i];
+            var mergedCell = mergedRow.Cells[columnIndex];
 
-            currentCell1.CellFormat.VerticalMerge = CellMerge.Previous;
+            mergedCell.CellFormat.VerticalMerge = CellMerge.Previous;
 
-            for (int i2 = 1; i2 < colsToMerge; i2++)
+            for (int j = 1; j < colsToMerge; j++)
             {
-                var next = currentRow1.Cells[columnIndex + i2];
+                var next = mergedRow.Cells[columnIndex + j];
                 next.CellFormat.HorizontalMerge = CellMerge.Previous;
             }
         }
@@ -644,7 +644,6 @@ public class DocxPdfBuilder : IBuilder, IOfficeDocument
             if (!paragraph.ParagraphFormat.PageBreakBefore &&
                 !paragraph.GetText().Contains(ControlChar.PageBreak)) continue;
             
-            var previousParagraph = paragraph.ParentNode;
             var nextParagraph = paragraph.NextSibling;
 
             if (nextParagraph != null && 

@@ -86,12 +86,12 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
         if (string.IsNullOrEmpty(SrchParams.FilePath) && stream == null)
             return;
 
-        var _s = stream;
+        var output = stream;
         try
         {
-            if (_s == null)
-                _s = new FileStream(SrchParams.FilePath, FileMode.Create, FileAccess.Write, FileShare.None);
-            using var writer = new Utf8JsonWriter(_s, new JsonWriterOptions
+            if (output == null)
+                output = new FileStream(SrchParams.FilePath, FileMode.Create, FileAccess.Write, FileShare.None);
+            using var writer = new Utf8JsonWriter(output, new JsonWriterOptions
             {
                 Indented = false,
                 SkipValidation = false,
@@ -102,8 +102,8 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
         }
         finally
         {
-            if (stream == null && _s != null)
-                _s.Dispose();
+            if (stream == null && output != null)
+                output.Dispose();
         }
     }
 
@@ -111,23 +111,20 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
     {
         if (string.IsNullOrEmpty(SrchParams.FilePath) && stream == null)
             return default(T);
-        var _s = stream;
+        var input = stream;
         try
         {
-            if (_s == null)
-                _s = new FileStream(SrchParams.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            if (input == null)
+                input = new FileStream(SrchParams.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             using var memoryStream = new MemoryStream();
-            _s.CopyTo(memoryStream);
-            var bytes = memoryStream.ToArray();
-            ReadOnlyMemory<byte> memory = bytes.AsMemory();
-            var readOnlySequence = new ReadOnlySequence<byte>(memory);
-            var reader = new Utf8JsonReader(readOnlySequence);
+            input.CopyTo(memoryStream);
+            var reader = new Utf8JsonReader(memoryStream.ToArray());
             return JsonSerializer.Deserialize<T>(ref reader);
         }
         finally
         {
-            if (stream == null && _s != null)
-                _s.Dispose();
+            if (stream == null && input != null)
+                input.Dispose();
         }
     }
 
@@ -163,14 +160,14 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
     }
     protected void AutoReg(string repName, long srchGroup, long version = 1, string extensionParams = null, bool disable_page = false)
     {
-        var _sms = Delo.Abstractions.DI.StaticServiceProvider.GetService<Delo.Srch.Mount.SrchMemoryStore>();
-        var par = extensionParams != null && !String.IsNullOrEmpty(extensionParams)?
+        var memoryStore = Delo.Abstractions.DI.StaticServiceProvider.GetService<Delo.Srch.Mount.SrchMemoryStore>();
+        var par = !String.IsNullOrEmpty(extensionParams)?
             $"srch_group({srchGroup})ver({version})extensions({extensionParams})": 
             $"srch_group({srchGroup})ver({version})";
         if (disable_page)
             par += "disable_page(true)";
 
-        var _sr = new SRCH_REQUEST_Entity
+        var request = new SRCH_REQUEST_Entity
         {
             SRCH_KIND_NAME = GetType().FullName,
             BASE_CONTROL = GetType().FullName,
@@ -182,46 +179,46 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
         if (this is ICriteriesForm c)
         {
             foreach (var u in c.GetUods().OfType<UodWithVal>())
-                _sr.SRCH_REQ_DESC_List.Add(new SRCH_REQ_DESC_Entity
+                request.SRCH_REQ_DESC_List.Add(new SRCH_REQ_DESC_Entity
                 {
                     CRITERY_NAME = u.CRITERY_NAME,
                     VALUE = u.VALUE,
                     DISP_VALUE = u.DISP_VALUE
                 });
         }
-        _sms.RememberSrchRequest(_sr);
+        memoryStore.RememberSrchRequest(request);
     }
 
     protected void AutoReg(string repName, long srchGroup, string extensionParams)
     {
-        var _sms = Delo.Abstractions.DI.StaticServiceProvider.GetService<Delo.Srch.Mount.SrchMemoryStore>();
-        var _sr = new SRCH_REQUEST_Entity
+        var memoryStore = Delo.Abstractions.DI.StaticServiceProvider.GetService<Delo.Srch.Mount.SrchMemoryStore>();
+        var request = new SRCH_REQUEST_Entity
         {
             SRCH_KIND_NAME = GetType().FullName,
             BASE_CONTROL = GetType().FullName,
             PERSONAL = 0,
             REQUEST_NAME = repName,
             UTILITY_KIND = 1,
-            PARAMS = $"srch_group({srchGroup})ver({1})extensions({extensionParams})"
+            PARAMS = $"srch_group({srchGroup})ver(1)extensions({extensionParams})"
         };
         if (this is ICriteriesForm c)
         {
             foreach (var u in c.GetUods().OfType<UodWithVal>())
-                _sr.SRCH_REQ_DESC_List.Add(new SRCH_REQ_DESC_Entity
+                request.SRCH_REQ_DESC_List.Add(new SRCH_REQ_DESC_Entity
                 {
                     CRITERY_NAME = u.CRITERY_NAME,
                     VALUE = u.VALUE,
                     DISP_VALUE = u.DISP_VALUE
                 });
         }
-        _sms.RememberSrchRequest(_sr);
+        memoryStore.RememberSrchRequest(request);
     }
 
 
     protected void AutoReg(string repName, long srchGroup, long version)
     {
-        var _sms = Delo.Abstractions.DI.StaticServiceProvider.GetService<Delo.Srch.Mount.SrchMemoryStore>();
-        var _sr = new SRCH_REQUEST_Entity
+        var memoryStore = Delo.Abstractions.DI.StaticServiceProvider.GetService<Delo.Srch.Mount.SrchMemoryStore>();
+        var request = new SRCH_REQUEST_Entity
         {
             SRCH_KIND_NAME = GetType().FullName,
             BASE_CONTROL = GetType().FullName,
@@ -233,13 +230,13 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
         if (this is ICriteriesForm c)
         {
             foreach (var u in c.GetUods().OfType<UodWithVal>())
-                _sr.SRCH_REQ_DESC_List.Add(new SRCH_REQ_DESC_Entity
+                request.SRCH_REQ_DESC_List.Add(new SRCH_REQ_DESC_Entity
                 {
                     CRITERY_NAME = u.CRITERY_NAME,
                     VALUE = u.VALUE,
                     DISP_VALUE = u.DISP_VALUE
                 });
         }
-        _sms.RememberSrchRequest(_sr);
+        memoryStore.RememberSrchRequest(request);
     }
 }
