@@ -147,8 +147,7 @@ namespace Briraria.Delo.Srch
                     CurrentRowNumInPage = MarkedIds.CurrentPos
                 };
 
-            var json = JsonConverter.Serialize(@params);
-            return json;
+            return JsonConverter.Serialize(@params);
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace Briraria.Delo.Srch
 			where T : ISrchProcessor, new()
 		{
 			var name = processor ?? typeof(T).Name;
-			Func<ISrchProcessor> factoryFunc = () => (ISrchProcessor)new T();
+			Func<ISrchProcessor> factoryFunc = () => new T();
 			Register(name, Task.FromResult(factoryFunc));
 		}
 	}

@@ -94,8 +94,7 @@ namespace Briraria.Delo.Srch
 			var sp = baseControl.Split(new[] { ',' });
 			var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == sp[1]);
 			var type = assembly.GetType(sp[0]);
-			var obj = Activator.CreateInstance(type);
-			return (IViewResult)obj;
+			return (IViewResult)Activator.CreateInstance(type);
 		}
 
 		/// <summary> Построить перечень шаблонов для вывода, поддерживаемых поиском. </summary>

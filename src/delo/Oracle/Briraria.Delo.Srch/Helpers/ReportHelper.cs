@@ -134,9 +134,7 @@ namespace Briraria.Delo.Srch.Helpers
 
             string resourceNameAndType = $"{assemblyName}.Dictionary.Cmd.xml, {assemblyName}";
             string[] str = resourceNameAndType.Split(',');
-            Stream manifestResourceStream = Assembly.Load(str[1].Trim()).GetManifestResourceStream(str[0].Trim());
-
-            using Stream stream = manifestResourceStream;
+            using Stream stream = Assembly.Load(str[1].Trim()).GetManifestResourceStream(str[0].Trim());
             string xmlText = new StreamReader(stream).ReadToEnd();
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(xmlText);
@@ -149,9 +147,7 @@ namespace Briraria.Delo.Srch.Helpers
         {
             string resourceNameAndType = $"{assemblyName}.Dictionary.Cmd.xml, {assemblyName}";
             string[] str = resourceNameAndType.Split(',');
-            Stream manifestResourceStream = Assembly.Load(str[1].Trim()).GetManifestResourceStream(str[0].Trim());
-
-            using Stream stream = manifestResourceStream;
+            using Stream stream = Assembly.Load(str[1].Trim()).GetManifestResourceStream(str[0].Trim());
             string xmlText = new StreamReader(stream).ReadToEnd();
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(xmlText);
@@ -314,8 +310,7 @@ namespace Briraria.Delo.Srch.Helpers
             Query<DEPARTMENT_Entity> qCards = new Query<DEPARTMENT_Entity>(LoadMode.Current);
             qCards.SA.Criteria["DUE"] = DUEs;
             qCards.SA.Criteria["CARD_FLAG"] = "1";
-            var allCards = EntityHelper.Search(qCards).ToList();
-            return allCards;
+            return EntityHelper.Search(qCards).ToList();
         }
 
         private static string GetValidCardDues(string DUEs)

@@ -36,7 +36,7 @@ public class ReportsMutation : BaseMutationLogic
                 await _storageService.ValidateFileStorageAsync();
 
                 if (reportClaim.Frequency != default(ReportClaimFrequency) &&
-                    await IsDelayedLunchExist(reportClaim.IsnRequest))
+                    await IsDelayedLaunchExist(reportClaim.IsnRequest))
                     throw new BusinessLogicException(
                         "Для выбранного отчета запланирован отложенный запуск с периодичностью, отличающейся от \"Однократно\".\nЕсли вы хотите создать запуск с другой периодичностью, измените или отмените существующий отложенный запуск.");
 
@@ -57,42 +57,27 @@ public class ReportsMutation : BaseMutationLogic
                 var filePath = reportResult.FilePath;
 
                 if (File.Exists(filePath))
-                {
-                    try
-                    {
-                        File.Delete(filePath);
-                    }
-                    catch
-                    {
-                        throw;
-                    }
-                }
+                    File.Delete(filePath);
             }
         }
     }
 
     private async Task<bool> IsNotPersonalReport(long reportId)
     {
-        var query = DataContext.SrchRequests.AsNoTracking()
+        return !await DataContext.SrchRequests.AsNoTracking()
             .AnyAsync(x => x.Personal == 1 && x.IsnRequest == reportId);
-
-        return !await query;
     }
 
     private async Task<bool> IsReportClaimCurrentlyInProcess(long? reportId)
     {
-        var query = DataContext.ReportClaims
+        return await DataContext.ReportClaims
             .AnyAsync(x => x.IsnReportClaim == reportId && x.ReportStatus == (ReportClaimWorkStatus)(long)ClaimStatusesEnum.InProgress);
-
-        return await query;
     }
 
-    private async Task<bool> IsDelayedLunchExist(long reportId)
+    private async Task<bool> IsDelayedLaunchExist(long reportId)
     {
-        var query = DataContext.ReportClaims.AsNoTracking()
+        return await DataContext.ReportClaims.AsNoTracking()
             .AnyAsync(x => x.IsnRequest == reportId && x.Frequency != default(ReportClaimFrequency));
-
-        return await query;
     }
 
     protected override async Task CheckRightsAsync(EntityEntry entityEntry, CancellationToken cancellationToken = default)
