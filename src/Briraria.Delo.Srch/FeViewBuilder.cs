@@ -42,8 +42,7 @@ public class FeViewBuilder
             return null;
         var vdParams = ViewDescParams(vd);
         var vdParamsClose = vdParams != "" ? "}}" : "";
-        var exp = "{" + vdParams + template.SOURCE + "=>" + SkipTabulation(template.Body) + vdParamsClose + "}";
-        return exp;
+        return "{" + vdParams + template.SOURCE + "=>" + SkipTabulation(template.Body) + vdParamsClose + "}";
     }
 
     public string FeExpAndLabel(SRCH_VIEW_DESC_Entity vd, string srchKindName)
@@ -98,32 +97,32 @@ public class FeViewBuilder
 
     protected Template GetTemplateForArDescript(string blockId, string srch_kind_name)
     {
-        var arent = EntityHelper.Load<AR_DESCRIPT_Entity>(new AR_DESCRIPT_Ref(int.Parse(blockId.Substring(12))));
-        if (arent == null)
+        var arDescript = EntityHelper.Load<AR_DESCRIPT_Entity>(new AR_DESCRIPT_Ref(int.Parse(blockId.Substring(12))));
+        if (arDescript == null)
             return null;
 
         var template = new Template();
         template.Name = blockId;
-        template.DesignerLabel = arent.UI_NAME;
+        template.DesignerLabel = arDescript.UI_NAME;
         if ("wsrch_prj;wfolder7;wfolder8;wfolder9,ufolder_prj".Contains(srch_kind_name))
         {
-            if (arent.AR_TYPE != "text" || (arent.MAX_LEN != null && arent.MAX_LEN < 8000))
-                template.OrderBy = (srch_kind_name == "wsrch_prj" ? "" : "PRJ.") + "AR_PRJ_VALUE." + (arent.API_NAME.Where(char.IsLetter).All(char.IsLower) ? arent.API_NAME : "\"" + arent.API_NAME + "\"");
-            template.SOURCE = "Rc().AR_PRJ_VALUE_List.First().[\"" + arent.API_NAME.ToUpper() + "\"]";
+            if (arDescript.AR_TYPE != "text" || (arDescript.MAX_LEN != null && arDescript.MAX_LEN < 8000))
+                template.OrderBy = (srch_kind_name == "wsrch_prj" ? "" : "PRJ.") + "AR_PRJ_VALUE." + (arDescript.API_NAME.Where(char.IsLetter).All(char.IsLower) ? arDescript.API_NAME : "\"" + arDescript.API_NAME + "\"");
+            template.SOURCE = "Rc().AR_PRJ_VALUE_List.First().[\"" + arDescript.API_NAME.ToUpper() + "\"]";
         }
         else
         {
-            if (arent.OWNER == "T")
-                template.SOURCE = "ArRubric(" + arent.API_NAME.ToUpper() + ")";
+            if (arDescript.OWNER == "T")
+                template.SOURCE = "ArRubric(" + arDescript.API_NAME.ToUpper() + ")";
             else
             {
-                if (arent.AR_TYPE != "text" || (arent.MAX_LEN != null && arent.MAX_LEN < 8000))
-                    template.OrderBy = (srch_kind_name == "wsrch_rc" ? "" : srch_kind_name == "ufolder_item" ? "RESOLUTION.DOC." : "DOC.") + "AR_RC_VALUE." + (arent.API_NAME.Where(char.IsLetter).All(char.IsLower) ? arent.API_NAME : "\"" + arent.API_NAME + "\"");
-                template.SOURCE = "Rc().AR_RC_VALUE_List.First().[\"" + arent.API_NAME.ToUpper() + "\"]";
+                if (arDescript.AR_TYPE != "text" || (arDescript.MAX_LEN != null && arDescript.MAX_LEN < 8000))
+                    template.OrderBy = (srch_kind_name == "wsrch_rc" ? "" : srch_kind_name == "ufolder_item" ? "RESOLUTION.DOC." : "DOC.") + "AR_RC_VALUE." + (arDescript.API_NAME.Where(char.IsLetter).All(char.IsLower) ? arDescript.API_NAME : "\"" + arDescript.API_NAME + "\"");
+                template.SOURCE = "Rc().AR_RC_VALUE_List.First().[\"" + arDescript.API_NAME.ToUpper() + "\"]";
             }
         }
 
-        switch (arent.AR_TYPE)
+        switch (arDescript.AR_TYPE)
         {
             case "date":
                 template.Body = "{:{$d}}";

@@ -25,7 +25,7 @@ namespace Briraria.Delo.Srch.Reports.DocumentBuilders
             int sourceFirstRow, 
             int sourceFirstColumn,
             int sourceTotalRows, 
-            int courseTotalColumns,
+            int sourceTotalColumns,
             int destinationFirstRow, 
             int destinationFirstColumn,
             int destinationTotalRows, 

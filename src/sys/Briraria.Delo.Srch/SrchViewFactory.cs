@@ -72,8 +72,7 @@ namespace Briraria.Delo.Srch
 				ch.Put(new SRCH_VIEW_TRule() { ObjectRef = view.Ref, not_personal = true });
 				ch.Put(view);
 				ch.Save();
-				view = new SRCH_VIEW_Ref(ch.SequenceMap.GetFixed(view.ISN_VIEW)).Entity;
-				return view;
+				return new SRCH_VIEW_Ref(ch.SequenceMap.GetFixed(view.ISN_VIEW)).Entity;
 			}
 
 			return null;
@@ -108,10 +107,10 @@ namespace Briraria.Delo.Srch
 
 		public List<Assembly> assemblies = new List<Assembly>();
 
-		public Assembly LoadViewsDll(Assembly pare)
+		public Assembly LoadViewsDll(Assembly assembly)
 		{
-			assemblies.Add(pare);
-			return pare;
+			assemblies.Add(assembly);
+			return assembly;
 		}
 
 		public T GetView<T>(string name)

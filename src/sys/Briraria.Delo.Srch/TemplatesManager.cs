@@ -28,8 +28,8 @@ namespace Briraria.Delo.Srch
 
 		public static void RegisterSkipAr(params string[] srchKindNames)
 		{
-			foreach (var shkn in srchKindNames)
-				_skipAr.Add(shkn);
+			foreach (var srchKindName in srchKindNames)
+				_skipAr.Add(srchKindName);
 		}
 
 		private static string GetResource(Type t)
@@ -38,8 +38,7 @@ namespace Briraria.Delo.Srch
 			{
 				if (s == null)
 					throw AppTrace.Err("Не найдена сборка или ресурс '{0}'.xml", t.FullName);
-				var content = new System.IO.StreamReader(s).ReadToEnd();
-				return content;
+				return new System.IO.StreamReader(s).ReadToEnd();
 			}
 		}
 

@@ -42,49 +42,49 @@ namespace Briraria.Delo.Srch.Reports.DocumentBuilders
 
         public FragmentFluentBuilder Bold(bool v = true)
         {
-            Sty(a => _current!.IsBold = a, v);
+            ApplyStyle(a => _current!.IsBold = a, v);
 
             return this;
         }
 
         public FragmentFluentBuilder Italic(bool v = true)
         {
-            Sty(a => _current!.IsItalic = a, v);
+            ApplyStyle(a => _current!.IsItalic = a, v);
 
             return this;
         }
 
         public FragmentFluentBuilder Underline(bool v = true)
         {
-            Sty(a => _current!.IsUnderline = a, v);
+            ApplyStyle(a => _current!.IsUnderline = a, v);
 
             return this;
         }
 
         public FragmentFluentBuilder AllCaps(bool v = true)
         {
-            Sty(a => _current!.AllCaps = a, v);
+            ApplyStyle(a => _current!.AllCaps = a, v);
 
             return this;
         }
 
         public FragmentFluentBuilder FontName(string name)
         {
-            Sty(() => _current!.FontName = name);
+            ApplyStyle(() => _current!.FontName = name);
 
             return this;
         }
 
         public FragmentFluentBuilder FontSize(double size)
         {
-            Sty(() => _current!.FontSize = size);
+            ApplyStyle(() => _current!.FontSize = size);
 
             return this;
         }
 
         public FragmentFluentBuilder TextColor(AvailableColors textColor)
         {
-            Sty(() => _current!.TextColor = textColor);
+            ApplyStyle(() => _current!.TextColor = textColor);
 
             return this;
         }
@@ -161,7 +161,7 @@ namespace Briraria.Delo.Srch.Reports.DocumentBuilders
             _current = null;                         // style сбрасываем вместе с текущим run
         }
 
-        private void Sty(Action setter)
+        private void ApplyStyle(Action setter)
         {
             if (_current == null)
             {
@@ -171,7 +171,7 @@ namespace Briraria.Delo.Srch.Reports.DocumentBuilders
             setter();
         }
 
-        private void Sty(Action<bool> setter, bool value = true)
+        private void ApplyStyle(Action<bool> setter, bool value = true)
         {
             if (_current == null)
             {

@@ -248,10 +248,10 @@ public class XlsxBuilder : IBuilder, IOfficeWorkbook
         _cachedRange = _cachedWorksheet!.Cells.CreateRange(firstRow, firstColumn, totalRows, totalColumns);
     }
 
-    public void CopyRangeToDestinationRange(int sourceFirstRow, int sourceFirstColumn, int sourceTotalRows, int courseTotalColumns,
+    public void CopyRangeToDestinationRange(int sourceFirstRow, int sourceFirstColumn, int sourceTotalRows, int sourceTotalColumns,
         int destinationFirstRow, int destinationFirstColumn, int destinationTotalRows, int destinationTotalColumns)
     {
-        var sourceRange = _cachedWorksheet!.Cells.CreateRange(sourceFirstRow, sourceFirstColumn, sourceTotalRows, courseTotalColumns);
+        var sourceRange = _cachedWorksheet!.Cells.CreateRange(sourceFirstRow, sourceFirstColumn, sourceTotalRows, sourceTotalColumns);
         var destinationRange = _cachedWorksheet.Cells.CreateRange(destinationFirstRow, destinationFirstColumn, destinationTotalRows, destinationTotalColumns);
 
         destinationRange.Copy(sourceRange);

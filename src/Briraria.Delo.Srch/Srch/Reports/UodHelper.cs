@@ -30,10 +30,9 @@ public static class UodHelper
 
     public static string DispValueToViewByUod(string uod, string uodProp, string critValue)
     {
-        var val = uod == "un_flag"
+        return uod == "un_flag"
             ? DispEnumDataToView(uodProp, critValue)
             : critValue;
-        return val;
     }
 
     private static string DispEnumDataToView(string uodProp, string critValue)
