@@ -9,7 +9,7 @@ namespace Briraria.Delo.Srch
     {
         private Dictionary<string, object> Prev = new Dictionary<string, object>();
         private Dictionary<long, string> _marked = new Dictionary<long, string>();
-        private List<string> _marked_ret = new List<string>();
+        private List<string> _keptMarked = new List<string>();
 
         public Func<object, string> GetId;
 
@@ -59,7 +59,7 @@ namespace Briraria.Delo.Srch
             for (int i = 0; i != nds.Length; i++)
                 newIds[nds[i]] = i;
             var prevIds = new Dictionary<long, int>(prevs.Length);
-            var deletedMarkedIds = new List<int>(_marked.Count);
+            var keptMarkedIds = new List<int>(_marked.Count);
             int lastMarked = -1;
             for (int i = 0; i != prevs.Length; i++)
             {
@@ -68,22 +68,22 @@ namespace Briraria.Delo.Srch
                 {
                     lastMarked = i;
                     if (newIds.ContainsKey(prevs[i]))
-                        deletedMarkedIds.Add(i);
+                        keptMarkedIds.Add(i);
                 }
                 if (newIds.ContainsKey(prevs[i]) && _marked.ContainsKey(prevs[i]))
                 {
-                    _marked_ret.Add(_marked[prevs[i]]);
+                    _keptMarked.Add(_marked[prevs[i]]);
                     _marked.Remove(prevs[i]);
                 }
             }
             PrevPKs = nds;
-            MarkedValues = string.Join(";", _marked_ret);
+            MarkedValues = string.Join(";", _keptMarked);
             if (lastMarked == -1)
                 return 0;
-            if (deletedMarkedIds.Count != 0)
+            if (keptMarkedIds.Count != 0)
             {
-                var exMarkedId = prevs[deletedMarkedIds.Last()];
-                CurrentPos = newIds[exMarkedId];
+                var lastKeptMarkedId = prevs[keptMarkedIds.Last()];
+                CurrentPos = newIds[lastKeptMarkedId];
                 return CurrentPos;
             }
             for (int i = lastMarked; i != prevs.Length; i++)

@@ -108,10 +108,6 @@ namespace Briraria.Delo.Srch
                 token.ThrowIfCancellationRequested();
                 return srchProcessor.Answer;
             }
-            catch (OperationCanceledException)
-            {
-                throw;
-            }
             finally
             {
                 CloseCurrentConnection();
@@ -134,8 +130,7 @@ namespace Briraria.Delo.Srch
             }
 
             App.Facade.Open("");
-            var wctx = WorkContext.Current;
-            wctx.RequestAborted = cancellationToken;
+            WorkContext.Current.RequestAborted = cancellationToken;
             App.Facade.SetUserIsn(currentUserId);
 
         }

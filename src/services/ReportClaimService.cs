@@ -77,13 +77,11 @@ namespace Briraria.Delo.Srch
         public async Task<List<IReportClaim>> GetMissedClaimsAsync(CancellationToken cancellationToken)
         {
             var databaseDateTime = await _dbDateTime.UtcNowAsync(cancellationToken);
-            var query = GetReportClaimBody();
-            var claims = await query
+            return await GetReportClaimBody()
                 .Where(x => (x.LastExecDatetime == null || x.LastExecDatetime.Value < x.StartDatetime.Value) &&
                             x.StartDatetime.Value < databaseDateTime &&
                             (databaseDateTime < x.TerminationDate.Value || !x.TerminationDate.HasValue))
                 .ToListAsync(cancellationToken);
-            return claims;
         }
 
         public async Task<IEnumerable<IReportClaim>> GetTodayClaimsAsync(CancellationToken cancellationToken)
@@ -92,13 +90,9 @@ namespace Briraria.Delo.Srch
             var databaseDateTimeWithoutSeconds = new DateTime(databaseDateTime.Year, databaseDateTime.Month,
                     databaseDateTime.Day, databaseDateTime.Hour, databaseDateTime.Minute, 0)
                 .SpecifyToUtcKind();
-            var query = GetReportClaimBody();
-           
-            var claims = await query
+            return await GetReportClaimBody()
                 .Where(x => x.StartDatetime.Value == databaseDateTimeWithoutSeconds)
                 .ToListAsync(cancellationToken);
-
-            return claims;
         }
 
         public async Task<bool> IsReportClaimNotLockedAsync(long? isn, CancellationToken cancellationToken)
@@ -139,11 +133,10 @@ namespace Briraria.Delo.Srch
 
         private IQueryable<IReportClaim> GetReportClaimBody()
         {
-            var query = _context.ReportClaims
+            return _context.ReportClaims
                 .Include(x => x.SrchRequest)
                 .AsSplitQuery()
                 .Where(x => x.ReportStatus != ReportClaimWorkStatus.None);
-            return query;
         }
     }
 }

@@ -26,16 +26,14 @@ namespace Briraria.Delo.Srch
 					known[processor] = BuildAsync(processor, sourceCodeT);
 			}
 			var func = await known[processor];
-			var o = func();
-			return o;
+			return func();
 		}
 
 		private async Task<Func<ISrchProcessor>> BuildAsync(string view, Task<string> sourceCodeT)
 		{
 			var sourceCode = await sourceCodeT;
 			var m = RendererFactory.GetRenderer(() => sourceCode, null, view);
-			var build = await Wrap(m);
-			return build;
+			return await Wrap(m);
 		}
 
 		private static async Task<Func<ISrchProcessor>> Wrap(Task<Func<IRenderer>> func)

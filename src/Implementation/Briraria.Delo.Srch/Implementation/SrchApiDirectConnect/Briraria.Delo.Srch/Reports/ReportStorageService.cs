@@ -38,15 +38,12 @@ public class ReportStorageService : IReportStorageService
     public async Task ValidateFileStorageAsync()
     {
         var reportSchedCfg = await GetConfigurationAsync<ReportSchedulerCfg>("Ошибка получения настроек отчётов из APP_SETTINGS");
-        var smbCfg = await GetConfigurationAsync<SmbCfg>("Не назначен каталог для выгрузки данных", reportSchedCfg.UseSmb.InstanceId);
+        await GetConfigurationAsync<SmbCfg>("Не назначен каталог для выгрузки данных", reportSchedCfg.UseSmb.InstanceId);
     }
 
     public long GetFileSize(string filePath)
     {
-        var fileInfo = new FileInfo(filePath);
-        var fileSize = fileInfo.Length;
-
-        return fileSize;
+        return new FileInfo(filePath).Length;
     }
 
     public void RenameFileIfExists(string filePath, string newFileName)
@@ -56,14 +53,7 @@ public class ReportStorageService : IReportStorageService
             var directory = Path.GetDirectoryName(filePath);
             var newFilePath = Path.Combine(directory, newFileName);
 
-            try
-            {
-                File.Move(filePath, newFilePath);
-            }
-            catch
-            {
-                throw;
-            }
+            File.Move(filePath, newFilePath);
         }
     }
 
@@ -92,14 +82,7 @@ public class ReportStorageService : IReportStorageService
 
     private void EnsureDirectoryExists(string storagePath)
     {
-        try
-        {
-            Directory.CreateDirectory(storagePath);
-        }
-        catch
-        {
-            throw;
-        }
+        Directory.CreateDirectory(storagePath);
     }
 
     public async Task CreateUserFileStorageDirectoryIfNotExistAsync(long userId)
@@ -111,13 +94,6 @@ public class ReportStorageService : IReportStorageService
 
     public void DeleteIfExists(string filePath)
     {
-        try
-        {
-            File.Delete(filePath);
-        }
-        catch
-        {
-            throw;
-        }
+        File.Delete(filePath);
     }
 }
