@@ -12,7 +12,6 @@ public class CustomReportQueries(IReportClaimService reportService)
     [Api(RequestType.Query, FieldName = "claimReportComparison", Description = "Проверить, есть ли уже в БД под отчет отложенный запуск, но с другими значениями параметров самих отчетов")]
     public async Task<bool> ClaimReportComparisonAsync(MiddlewareContextBase baseContext, ComprasionRequest request)
     {
-        var res = await reportService.ClaimComparisonAsync(request, baseContext.CancellationToken);
-        return res;
+        return await reportService.ClaimComparisonAsync(request, baseContext.CancellationToken);
     }
 }

@@ -4,7 +4,7 @@ using System.Drawing;
 
 namespace Briraria.Delo.Srch.Reports.DocumentBuilders
 {
-    public static class WothsheetBuilderExtensions
+    public static class WorksheetBuilderExtensions
     {
         public static Color ToColor(this AvailableColors availableColor)
         {
