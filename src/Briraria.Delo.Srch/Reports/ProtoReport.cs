@@ -59,9 +59,9 @@ public abstract class ProtoReport<TModel, TSrchParams> : ReportBase, ISrchProces
     public Func<string> ViewBody()
     {
         string code = "";
-        var a = GetType().Assembly;
-        string resourceName = a.GetName().Name + "." + ViewName + ".cshtml";
-        using (Stream stream = a.GetManifestResourceStream(resourceName))
+        var assembly = GetType().Assembly;
+        string resourceName = assembly.GetName().Name + "." + ViewName + ".cshtml";
+        using (Stream stream = assembly.GetManifestResourceStream(resourceName))
         {
             using StreamReader reader = new StreamReader(stream);
             code = reader.ReadToEnd();

@@ -12,13 +12,13 @@ public class RepAnswer : ProtoRep
 
     public void LoadTemplate(string resource, string resultFileName)
     {
-        var fa = new FileAnswer(resultFileName);
-        Answer = fa;
-        var a = GetType().Assembly;
+        var fileAnswer = new FileAnswer(resultFileName);
+        Answer = fileAnswer;
+        var assembly = GetType().Assembly;
         _documentProcessor = GetDocumentProcessor(resultFileName);
-        using (var templateStream = a.GetManifestResourceStream(a.GetName().Name + ".Templates." + resource))
+        using (var templateStream = assembly.GetManifestResourceStream(assembly.GetName().Name + ".Templates." + resource))
             LoadDocument(templateStream, resultFileName);
-        fa.SaveOutput = output => _documentProcessor.Save(output);
+        fileAnswer.SaveOutput = output => _documentProcessor.Save(output);
     }
 
     private DocumentProcessor GetDocumentProcessor(string resultFileName)

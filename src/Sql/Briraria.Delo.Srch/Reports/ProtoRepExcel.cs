@@ -6,15 +6,15 @@ public class ProtoRepExcel : ProtoRep
     public CellsHelper eh;
     public void LoadTemplate(string resource, string resultFileName)
     {
-        var fa = new FileAnswer(resultFileName);
-        Answer = fa;
-        var a = GetType().Assembly;
+        var fileAnswer = new FileAnswer(resultFileName);
+        Answer = fileAnswer;
+        var assembly = GetType().Assembly;
         eh = new CellsHelper();
-        using(var templateStream = a.GetManifestResourceStream(a.GetName().Name + ".Templates." + resource))
+        using(var templateStream = assembly.GetManifestResourceStream(assembly.GetName().Name + ".Templates." + resource))
         {
             eh.NewCellWB(templateStream);
         }
-        fa.SaveOutput = output => eh.Save(output);
+        fileAnswer.SaveOutput = output => eh.Save(output);
     }
 
     public override Task PrepareAnswerData(string method)
