@@ -1,4 +1,3 @@
-global using System.Buffers;
 global using System.Text.Json;
 global using System.Text.RegularExpressions;
 global using Briraria.Delo.Srch.Reports.DocumentEnums;
