@@ -20,8 +20,8 @@ public class ReportWebHelperTests
         Assert.Equal("нет", ReportWebHelper.GetResolutionTreeHref(9, 5, "0.1", "7", null, "нет"));
         Assert.Equal("нет", ReportWebHelper.GetContactShowTooltip(3, "", "нет"));
         Assert.Equal("нет", ReportWebHelper.GetCitizenShowTooltip(3, "", "нет"));
-        Assert.Equal("-", ReportWebHelper.GetOrganizShowTooltip("0.2.", "", "нет"));
-        Assert.Equal("-", ReportWebHelper.GetDepartmentShowTooltip("0.3.", "", "нет"));
+        Assert.Equal("нет", ReportWebHelper.GetOrganizShowTooltip("0.2.", "", "нет"));
+        Assert.Equal("нет", ReportWebHelper.GetDepartmentShowTooltip("0.3.", "", "нет"));
     }
 
     [Fact]

@@ -74,6 +74,21 @@ public class Sales : ProtoRep, ICriteriesForm, IMount
     public bool FromFile => IsDeserializationFromFile();
 }
 
+public class SlowFill : ProtoRep
+{
+    public readonly TaskCompletionSource Started = new(), Gate = new();
+    public Task<int> Counted;
+
+    public override Task FillAsync(string method, IDataContext dc, IServiceScope scope) => Counted = CountAfterGate(dc);
+
+    private async Task<int> CountAfterGate(IDataContext dc)
+    {
+        Started.SetResult();
+        await Gate.Task;
+        return await dc.ReportClaims.CountAsync();
+    }
+}
+
 public class SalesExcel : ProtoRepExcel, ICriteriesForm
 {
     public bool Debugged;
@@ -142,6 +157,20 @@ public class ReportProcessorsTests : IDisposable
         Assert.Equal(("YEAR", "2026", "2026 год"), answer.Criteries.Uods.OfType<UodWithVal>().Select(u => (u.CRITERY_NAME, u.VALUE, u.DISP_VALUE)).Single());
         Assert.IsNotType<UodWithVal>(answer.Criteries.Uods[0]);
         Assert.Same(answer.SrchParams, answer.Criteries.SrchParams);
+    }
+
+    [Fact]
+    public async Task ACancelledFillKeepsItsDataContextUntilItEnds()
+    {
+        using var cancel = new CancellationTokenSource();
+        var report = new SlowFill { CancellationToken = cancel.Token };
+        var fill = Task.Run(() => report.Fill("Fill"));
+        await report.Started.Task;
+        cancel.Cancel();
+        await Task.Delay(100);
+        report.Gate.SetResult();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => fill);
+        Assert.Equal(0, await report.Counted);
     }
 
     [Fact]

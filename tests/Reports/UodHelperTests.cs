@@ -8,6 +8,7 @@ public class UodHelperTests
     [InlineData("date.hnd", "01.01.2024:31.01.2024", "c 01.01.2024 по 31.01.2024")]
     [InlineData("date.hnd", "null:31.01.2024", "по 31.01.2024")]
     [InlineData("date.hnd", "", "")]
+    [InlineData("date.hnd", @"12\:00", "c 12:00 ")]
     [InlineData("date.not_in_range", "^01.01.2024:31.01.2024", "Вне диапазона дат c 01.01.2024 по 31.01.2024")]
     [InlineData("date.equal", "05.03.2024:05.03.2024", "05.03.2024")]
     [InlineData("date.n_today:5", "", "сегодня + 5 дней")]

@@ -27,6 +27,7 @@ public class XlsxBuilderTests
     {
         var builder = BuilderHelper.CreateXlsxBuilder("Report.xlsx");
         Assert.Equal(2, builder.CreateWorksheet(new string('Я', 40)));
+        Assert.StartsWith("Лист с именем", Assert.Throws<ArgumentException>(() => builder.CreateWorksheet(new string('Я', 35))).Message);
         var e = Assert.Throws<ArgumentException>(() => builder.CreateWorksheet("Данные"));
         Assert.Equal("Лист с именем 'Данные' уже существует.", e.Message);
         Assert.Equal(3, builder.CreateWorksheet("Копия", 0));
@@ -39,9 +40,15 @@ public class XlsxBuilderTests
         builder.SetActiveWorksheet(1);
         Assert.Equal((1, "Данные"), builder.GetCurrentActiveWorksheet());
         builder.DeleteSheet(2);
+        builder.DeleteSheet(1);
+        builder.SetActiveWorksheet(1);
+        Assert.Equal((1, "Копия"), builder.GetCurrentActiveWorksheet());
+        builder.SetActiveWorksheet(builder.CreateWorksheet("Итог"));
+        builder.DeleteSheet(0);
+        Assert.Equal((1, "Итог"), builder.GetCurrentActiveWorksheet());
 
         var book = Saved(builder);
-        Assert.Equal(new[] { "Отчёт", "Данные", "Копия" }, Enumerable.Range(0, book.NumberOfSheets).Select(book.GetSheetName));
+        Assert.Equal(new[] { "Копия", "Итог" }, Enumerable.Range(0, book.NumberOfSheets).Select(book.GetSheetName));
         Assert.Equal("Заголовок", Text(book.GetSheet("Копия"), 0, 0));
         Assert.Equal(1, book.ActiveSheetIndex);
     }

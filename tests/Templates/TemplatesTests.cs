@@ -23,6 +23,11 @@ public class TemplatesTests : IDisposable
         xml.LoadXml("<Templates><Template Name=\"a\" SOURCE=\"X\">&lt;b&gt;{.}&lt;/b&gt;</Template><Template Name=\"b\" Body=\"{.}\" /></Templates>");
         library.Read(xml);
         Assert.Equal(new[] { "<b>{.}</b>", "{.}" }, library.SupportedTemplates().Select(t => t.Body));
+        var once = new TestTemplates();
+        var twice = new TestTemplates();
+        Manager.RegisterLibrary(once);
+        Manager.RegisterLibrary(twice, typeof(TestTemplates).FullName);
+        Assert.Equal(2 * once.SupportedTemplates().Count(), twice.SupportedTemplates().Count());
 
         Assert.Equal("&lt;a&gt; <a>", new FormatExpression("{HtmlEncode()} {'<a>'}").Eval("<a>", new DataScope()));
         Assert.Equal("<a>", new FormatExpression("{HtmlDecode()}").Eval("&lt;a&gt;", new DataScope()));

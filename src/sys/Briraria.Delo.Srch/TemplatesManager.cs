@@ -20,6 +20,11 @@ namespace Briraria.Delo.Srch
 			var doc = new XmlDocument();
 			doc.LoadXml(GetResource(typeof(T)));
 			lib.Read(doc);
+			foreach (var resource in addResources)
+			{
+				doc.LoadXml(GetResource(typeof(T), resource));
+				lib.Read(doc);
+			}
 			lib.RegisterGlobalFunctions(FormatExpression.GlobalScope);
 			_known.Add(lib);
 		}
@@ -32,12 +37,12 @@ namespace Briraria.Delo.Srch
 				_skipAr.Add(srchKindName);
 		}
 
-		private static string GetResource(Type t)
+		private static string GetResource(Type t, string name = null)
 		{
-			using (var s = t.Assembly.GetManifestResourceStream(t.FullName + ".xml"))
+			using (var s = t.Assembly.GetManifestResourceStream((name ?? t.FullName) + ".xml"))
 			{
 				if (s == null)
-					throw AppTrace.Err("Не найдена сборка или ресурс '{0}'.xml", t.FullName);
+					throw AppTrace.Err("Не найдена сборка или ресурс '{0}'.xml", name ?? t.FullName);
 				return new System.IO.StreamReader(s).ReadToEnd();
 			}
 		}

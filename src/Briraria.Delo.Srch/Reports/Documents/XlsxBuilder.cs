@@ -115,7 +115,7 @@ public class XlsxBuilder : IBuilder, IOfficeWorkbook
 
     public int CreateWorksheet(string sheetName = "")
     {
-        if (IsWorksheetAlreadyExists(sheetName))
+        if (IsWorksheetAlreadyExists(CropTheSheetNameIfTooManyCharacters(sheetName)))
         {
             throw new ArgumentException($"Лист с именем '{sheetName}' уже существует.");
         }
@@ -130,7 +130,7 @@ public class XlsxBuilder : IBuilder, IOfficeWorkbook
 
     public int CreateWorksheet(string sheetName, int worksheetToCopy)
     {
-        if (IsWorksheetAlreadyExists(sheetName))
+        if (IsWorksheetAlreadyExists(CropTheSheetNameIfTooManyCharacters(sheetName)))
         {
             throw new ArgumentException($"Лист с именем '{sheetName}' уже существует.");
         }
@@ -329,6 +329,14 @@ public class XlsxBuilder : IBuilder, IOfficeWorkbook
     public void DeleteSheet(int sheetIndex)
     {
         _workbook.Worksheets.RemoveAt(sheetIndex);
+        if (_cachedSheetId == sheetIndex)
+        {
+            _cachedWorksheet = null;
+        }
+        else if (_cachedSheetId > sheetIndex)
+        {
+            _cachedSheetId--;
+        }
     }
 
     public void Save(Stream outputStream, AvailableSaveFormats saveFormat)

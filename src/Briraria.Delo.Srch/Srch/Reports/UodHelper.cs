@@ -200,7 +200,7 @@ public static class UodHelper
         if (arr.Length != 0 && value.Contains("dPt"))
         {
             arr[0] = arr[0].Replace("dPt", ":");
-            arr[1] = arr[1].Replace("dPt", ":");
+            if (arr.Length > 1) arr[1] = arr[1].Replace("dPt", ":");
         }
         var val1 = arr.Length != 0 ? arr[0] : null;
         var val2 = arr.Length > 1 ? arr[1] : null;

@@ -52,7 +52,8 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
         using var scope = Delo.Abstractions.DI.StaticServiceProvider.ServiceProvider.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<Delo.Platform.Storage.Model.IDataContext>();
         context.ChangeTracker.QueryTrackingBehavior = QueryTrackingBehavior.NoTracking;
-        FillAsync(method, context, scope).Wait(CancellationToken);
+        Task.WhenAny(FillAsync(method, context, scope)).Result.Wait(CancellationToken);
+        CancellationToken.ThrowIfCancellationRequested();
     }
 
     public virtual void Validate()
@@ -61,7 +62,8 @@ public class ProtoRep : RzWriter, ISrchProcessor, IPrepareData, Delo.Abstraction
         using var scope = Delo.Abstractions.DI.StaticServiceProvider.ServiceProvider.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<Delo.Platform.Storage.Model.IDataContext>();
         context.ChangeTracker.QueryTrackingBehavior = QueryTrackingBehavior.NoTracking;
-        ValidateAsync(context, scope).Wait(CancellationToken);
+        Task.WhenAny(ValidateAsync(context, scope)).Result.Wait(CancellationToken);
+        CancellationToken.ThrowIfCancellationRequested();
     }
     public virtual Task ValidateAsync(Delo.Platform.Storage.Model.IDataContext context, IServiceScope scope)
     {

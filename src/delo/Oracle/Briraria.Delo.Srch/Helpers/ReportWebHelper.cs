@@ -100,7 +100,7 @@ public static class ReportWebHelper
     {
         if (string.IsNullOrEmpty(text))
         {
-            return "-";
+            return empty;
         }
 
         return
@@ -111,7 +111,7 @@ public static class ReportWebHelper
     {
         if (string.IsNullOrEmpty(text))
         {
-            return "-";
+            return empty;
         }
 
         return
